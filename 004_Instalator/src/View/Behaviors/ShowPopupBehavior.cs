@@ -1,0 +1,248 @@
+using Instalator.View.Popups;
+using System.Windows;
+using System.Windows.Input;
+
+namespace Instalator.View.Behaviors
+{
+    public class ShowPopupBehavior
+    {
+        public static readonly DependencyProperty ConfirmationCaptionProperty =
+            DependencyProperty.RegisterAttached("ConfirmationCaption", typeof(string), typeof(ShowPopupBehavior));
+
+        public static string GetConfirmationCaption(DependencyObject obj)
+        {
+            return (string)obj.GetValue(ConfirmationCaptionProperty);
+        }
+
+        public static void SetConfirmationCaption(DependencyObject obj, string value)
+        {
+            obj.SetValue(ConfirmationCaptionProperty, value);
+        }
+
+        public static readonly DependencyProperty ConfirmationMessageProperty =
+            DependencyProperty.RegisterAttached("ConfirmationMessage", typeof(string), typeof(ShowPopupBehavior));
+
+        public static string GetConfirmationMessage(DependencyObject obj)
+        {
+            return (string)obj.GetValue(ConfirmationMessageProperty);
+        }
+
+        public static void SetConfirmationMessage(DependencyObject obj, string value)
+        {
+            obj.SetValue(ConfirmationMessageProperty, value);
+        }
+
+        public static readonly DependencyProperty ConfirmationLogoProperty =
+            DependencyProperty.RegisterAttached("ConfirmationLogo", typeof(object), typeof(ShowPopupBehavior));
+
+        public static object GetConfirmationLogo(DependencyObject obj)
+        {
+            return obj.GetValue(ConfirmationLogoProperty);
+        }
+
+        public static void SetConfirmationLogo(DependencyObject obj, object value)
+        {
+            obj.SetValue(ConfirmationLogoProperty, value);
+        }
+
+        public static readonly DependencyProperty CommandWithConfirmationProperty =
+            DependencyProperty.RegisterAttached("CommandWithConfirmation", typeof(ICommand), typeof(ShowPopupBehavior));
+
+        public static ICommand GetCommandWithConfirmation(DependencyObject obj)
+        {
+            return (ICommand)obj.GetValue(CommandWithConfirmationProperty);
+        }
+
+        public static void SetCommandWithConfirmation(DependencyObject obj, ICommand value)
+        {
+            obj.SetValue(CommandWithConfirmationProperty, value);
+        }
+
+        public static readonly DependencyProperty CommandCancelProperty =
+            DependencyProperty.RegisterAttached("CommandCancel", typeof(ICommand), typeof(ShowPopupBehavior));
+
+        public static ICommand GetCommandCancel(DependencyObject obj)
+        {
+            return (ICommand)obj.GetValue(CommandCancelProperty);
+        }
+
+        public static void SetCommandCancel(DependencyObject obj, ICommand value)
+        {
+            obj.SetValue(CommandCancelProperty, value);
+        }
+
+        public static readonly DependencyProperty CommandWithConfirmationPropertyProperty =
+            DependencyProperty.RegisterAttached("CommandWithConfirmationProperty", typeof(object), typeof(ShowPopupBehavior));
+
+        public static object GetCommandWithConfirmationProperty(DependencyObject obj)
+        {
+            return obj.GetValue(CommandWithConfirmationPropertyProperty);
+        }
+
+        public static void SetCommandWithConfirmationProperty(DependencyObject obj, object value)
+        {
+            obj.SetValue(CommandWithConfirmationPropertyProperty, value);
+        }
+
+        public static readonly DependencyProperty CountDownOKProperty =
+            DependencyProperty.RegisterAttached("CountDownOK", typeof(int), typeof(ShowPopupBehavior),
+            new PropertyMetadata(0));
+
+        public static int GetCountDownOK(DependencyObject obj)
+        {
+            return (int)obj.GetValue(CountDownOKProperty);
+        }
+
+        public static void SetCountDownOK(DependencyObject obj, int value)
+        {
+            obj.SetValue(CountDownOKProperty, value);
+        }
+
+        public static readonly DependencyProperty ShowPopupProperty =
+            DependencyProperty.RegisterAttached(
+                "ShowPopup", typeof(bool), typeof(ShowPopupBehavior), new PropertyMetadata(OnShowPopupChanged));
+
+        public static bool GetShowPopup(DependencyObject obj)
+        {
+            return (bool)obj.GetValue(ShowPopupProperty);
+        }
+
+        public static void SetShowPopup(DependencyObject obj, bool value)
+        {
+            obj.SetValue(ShowPopupProperty, value);
+        }
+
+        public static readonly DependencyProperty OKButtonTextProperty =
+            DependencyProperty.RegisterAttached("OKButtonText", typeof(string), typeof(ShowPopupBehavior),
+            new PropertyMetadata("OK"));
+
+        public static string GetOKButtonText(DependencyObject obj)
+        {
+            return (string)obj.GetValue(OKButtonTextProperty);
+        }
+
+        public static void SetOKButtonText(DependencyObject obj, string value)
+        {
+            obj.SetValue(OKButtonTextProperty, value);
+        }
+
+        public static readonly DependencyProperty CancelButtonTextProperty =
+            DependencyProperty.RegisterAttached("CancelButtonText", typeof(string), typeof(ShowPopupBehavior),
+            new PropertyMetadata("Anuluj"));
+
+        public static string GetCancelButtonText(DependencyObject obj)
+        {
+            return (string)obj.GetValue(CancelButtonTextProperty);
+        }
+
+        public static void SetCancelButtonText(DependencyObject obj, string value)
+        {
+            obj.SetValue(CancelButtonTextProperty, value);
+        }
+
+        public static readonly DependencyProperty MessageTypeProperty =
+            DependencyProperty.RegisterAttached("MessageType", typeof(object), typeof(ShowPopupBehavior),
+            new PropertyMetadata(0));
+
+        public static object GetMessageType(DependencyObject obj)
+        {
+            return obj.GetValue(MessageTypeProperty);
+        }
+
+        public static void SetMessageType(DependencyObject obj, object value)
+        {
+            obj.SetValue(MessageTypeProperty, value);
+        }
+
+        private static void OnShowPopupChanged(DependencyObject depObj, DependencyPropertyChangedEventArgs e)
+        {
+            if (depObj is FrameworkElement element)
+            {
+                if (!element.IsLoaded)
+                {
+                    element.Loaded += FrameworkElement_Loaded;
+                }
+
+                if (element.IsLoaded && e.NewValue is bool boolValue && boolValue)
+                {
+                    CustomAction(depObj);
+                }
+            }
+        }
+
+        private static void FrameworkElement_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement element)
+            {
+                element.Loaded -= FrameworkElement_Loaded;
+                var valueAttacheProperty = element.GetValue(ShowPopupProperty);
+                if (valueAttacheProperty is bool boolValue && boolValue)
+                {
+                    CustomAction(sender);
+                }
+            }
+        }
+
+        private static void CustomAction(object sender)
+        {
+            if (sender is DependencyObject d)
+            {
+                var message = d.GetValue(ConfirmationMessageProperty) as string;
+                var caption = d.GetValue(ConfirmationCaptionProperty) as string;
+                var logo = d.GetValue(ConfirmationLogoProperty);
+                var countDownOK = (int)d.GetValue(CountDownOKProperty);
+                var commandWithConfirmationProperty = d.GetValue(CommandWithConfirmationPropertyProperty);
+                var messageType = d.GetValue(MessageTypeProperty);
+
+                var owner = Window.GetWindow(d);
+
+                var cancelButtonText = d.GetValue(CancelButtonTextProperty) as string;
+                var okButtonText = d.GetValue(OKButtonTextProperty) as string;
+
+                var popup = new CustomMessageBox
+                {
+                    Message = message,
+                    Caption = caption,
+                    Logo = logo,
+                    CountDownOK = countDownOK,
+                    MessageType = messageType,
+                    CancelButtonText = cancelButtonText,
+                    OKButtonText = okButtonText
+                };
+
+                var popupWindow = new Window
+                {
+                    Content = popup,
+                    Owner = owner,
+                    WindowStyle = WindowStyle.None,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    SizeToContent = SizeToContent.WidthAndHeight,
+                    ResizeMode = ResizeMode.NoResize,
+                    ShowInTaskbar = false
+                };
+
+                if (popupWindow.ShowDialog() == true)
+                {
+                    if (d.GetValue(CommandWithConfirmationProperty) is ICommand command)
+                    {
+                        if (commandWithConfirmationProperty != null)
+                        {
+                            command.Execute(commandWithConfirmationProperty);
+                        }
+                        else
+                        {
+                            command.Execute(null);
+                        }
+                    }
+                }
+                else
+                {
+                    if (d.GetValue(CommandCancelProperty) is ICommand commandCancel)
+                    {
+                        commandCancel.Execute(null);
+                    }
+                }
+            }
+        }
+    }
+}

@@ -39,11 +39,8 @@ namespace JALLELIX.Connectors.Format_7_0.FieldMappers
                     {
                         var customer = CreateCustomer(sqlReader, branch, customerId, tin, isRetailCustomer);
                         string key = branch + "\u001F" + customerId;
-                        if (!emittedKeys.Add(key))
-                            continue;
-
                         if (customer.customer_id != "1" &&
-                            customer.customer_name != "Sprzedaż detaliczna")
+                            customer.customer_name != "Sprzedaż detaliczna" && emittedKeys.Add(key))
                         {
                             result.customers.Add(customer);
                         }

@@ -116,7 +116,7 @@ namespace JALLELIX.Connectors.Format_7_0.FieldMappers
         {
             var storePrefix = WarehouseSelectionResolver.BuildStoreSqlPrefix("m.symbol");
             var conditionClause =
-                !Configuration.CanExportCompetitionProducts
+                !Configuration.CanExportCompetitionProducts || Configuration.MethodIdentProducts == MethodsIdentField.listaWartosci
                     ? Configuration.MethodIdentProducts == MethodsIdentField.listaWartosci
                         ? ProductFieldIdent + " in(" + Configuration.ValueIdentProducts + ")"
                         : ProductFieldIdent + " " +
@@ -271,7 +271,7 @@ namespace JALLELIX.Connectors.Format_7_0.FieldMappers
                     case "Indeks_katalogowy":
                         return "a.Indeks_katalogowy";
                     case "Indeks_handlowy":
-                        return "a.Indeks_katalogowy";
+                        return "a.Indeks_handlowy";
                     case "Nazwa kategorii":
                         return "ka.Nazwa";
                     case "Kategoria wielopoziomowa":

@@ -111,7 +111,7 @@ namespace JALLELIX.Connectors.Format_7_0.Helpers
         {
             var raw = ReadString(node, aliases);
             decimal value;
-            if (decimal.TryParse(raw, NumberStyles.Any, CultureInfo.InvariantCulture, out value))
+            if (decimal.TryParse(raw, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
             {
                 return value;
             }

@@ -19,6 +19,7 @@ namespace JALLELIX.Common
         public int ServerTimeout { get; set; } = 30;
         public string ExportFolder { get; set; } = "Export";
         public string ImportFolder { get; set; } = "Import";
+        public string LicenceServerUrl { get; set; } = "";
 
         public string DefaultManufacturer { get; set; } = "";
         public string CompanyName { get; set; } = "";

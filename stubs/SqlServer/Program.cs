@@ -52,11 +52,13 @@ sealed class Session(TcpClient client, string file, int spid)
     readonly NetworkStream net = client.GetStream();
     uint tdsVersion = 0x74000004;
     int packetSize = 4096;
+    string database = "master";
     bool V72 => tdsVersion >= 0x72000000;
 
     public void Serve()
     {
         using var db = TSql.Open(file);
+        db.CreateFunction("db_name", () => database);   // DB_NAME(): the database named at login
         var sql = new TSql(db);
         while (Read() is (byte type, byte[] body))
         {
@@ -103,7 +105,7 @@ sealed class Session(TcpClient client, string file, int spid)
     {
         tdsVersion = BitConverter.ToUInt32(b, 4);
         packetSize = BitConverter.ToInt32(b, 8) is >= 512 and <= 32767 and var size ? size : 4096;
-        var database = Encoding.Unicode.GetString(b, BitConverter.ToUInt16(b, 68), BitConverter.ToUInt16(b, 70) * 2);
+        database = Encoding.Unicode.GetString(b, BitConverter.ToUInt16(b, 68), BitConverter.ToUInt16(b, 70) * 2);
         if (database.Length == 0) database = "master";
         w.V72 = V72;
         w.EnvChange(1, Tokens.BVarChar(database), Tokens.BVarChar("master"));

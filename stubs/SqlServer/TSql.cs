@@ -24,8 +24,10 @@ sealed class TSql(SqliteConnection db)
     {
         var c = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file }.ToString());
         c.Open();
-        // TRY_CONVERT(DATETIME, x) is rewritten to this function.
+        // TRY_CONVERT(DATETIME, x) and DATEDIFF(DAY, a, b) are rewritten to these functions.
         c.CreateFunction("try_convert_datetime", (object? v) => v is string s && ParseDate(s) is DateTime d ? DateText(d) : null);
+        c.CreateFunction("datediff_day", (object? a, object? b) => a is string x && b is string y && ParseDate(x) is DateTime from
+            && ParseDate(y) is DateTime to ? (long?)(to.Date - from.Date).Days : null);
         return c;
     }
 
@@ -46,11 +48,28 @@ sealed class TSql(SqliteConnection db)
         {
             var words = st.Where(t => t.Kind != K.Ws).ToList();
             if (words.Count == 0) continue;
-            if (words[0].Is("DECLARE")) Declare(words.Skip(1).ToList(), vars);
+            if (words[0].Is("DECLARE")) Declare(st.SkipWhile(t => !t.Is("DECLARE")).Skip(1).ToList(), vars);
             else if ((words[0].Is("EXEC") || words[0].Is("EXECUTE")) && words.Count > 1 && words[1].Is("sp_executesql"))
                 foreach (var r in ExecuteSql(words.Skip(2).ToList(), vars)) yield return r;
+            else if (words[0].Is("IF")) foreach (var r in Batch(IfObjectIdIsNull(st), vars)) yield return r;
             else yield return Run(Rewrite(st), vars, words[0].Text.ToUpperInvariant());
         }
+    }
+
+    /// <summary>IF OBJECT_ID('name'[, 'type']) IS NULL statement: the statement, or nothing when that table or view exists.</summary>
+    string IfObjectIdIsNull(List<Tok> st)
+    {
+        var words = st.Where(t => t.Kind != K.Ws).ToList();
+        int close = words.FindIndex(t => t.Is(")"));
+        if (words.Count < 6 || !words[1].Is("OBJECT_ID") || words[3].Kind != K.Str || close < 0 || close + 3 > words.Count
+            || !words[close + 1].Is("IS") || !words[close + 2].Is("NULL"))
+            throw new InvalidOperationException("Unsupported IF");
+        using var cmd = db.CreateCommand();
+        cmd.CommandText = "SELECT count(*) FROM sqlite_master WHERE type IN ('table', 'view') AND name = $name COLLATE NOCASE";
+        cmd.Parameters.AddWithValue("$name", words[3].Text.Trim('\''));
+        if (Convert.ToInt64(cmd.ExecuteScalar(), Inv) > 0) return "";
+        int seen = 0, at = st.FindIndex(t => t.Kind != K.Ws && seen++ == close + 2);
+        return string.Concat(st.Skip(at + 1).Select(t => t.Text));
     }
 
     /// <summary>sp_executesql: the statement, the parameter declaration, then the parameters.</summary>
@@ -82,15 +101,17 @@ sealed class TSql(SqliteConnection db)
         return ExecuteSql(stmt, decl, rest);
     }
 
-    /// <summary>DECLARE @v TYPE [= value][, ...]: the variable becomes a parameter for the rest of the batch.</summary>
+    /// <summary>DECLARE @v TYPE [= value][, ...]: the variable becomes a parameter for the rest of the batch.
+    /// The value is an expression, a subquery among them.</summary>
     void Declare(List<Tok> toks, Dictionary<string, object?> vars)
     {
-        foreach (var part in SplitTop(toks, ","))
+        foreach (var all in SplitTop(toks, ","))
         {
+            var part = all.Where(t => t.Kind != K.Ws).ToList();
             if (part.Count < 2 || part[0].Kind != K.Var) throw new InvalidOperationException("Unsupported DECLARE");
             int eq = part.FindIndex(t => t.Is("="));
             var type = string.Concat(part.Skip(1).Take((eq < 0 ? part.Count : eq) - 1).Select(t => t.Text)).ToUpperInvariant();
-            var value = eq < 0 ? null : Eval(part.Skip(eq + 1).ToList(), vars);
+            var value = eq < 0 ? null : Eval(all.SkipWhile(t => !t.Is("=")).Skip(1).ToList(), vars);
             vars[part[0].Text.ToLowerInvariant()] = value == null ? null
                 : type.Contains("INT") || type == "BIT" ? Convert.ToInt64(value, Inv)
                 : type.StartsWith("DEC") || type.StartsWith("NUMERIC") || type.Contains("MONEY") || type.StartsWith("FLOAT") || type == "REAL" ? Convert.ToDouble(value, Inv)
@@ -125,7 +146,8 @@ sealed class TSql(SqliteConnection db)
     }
 
     /// <summary>The rewriting rules: isnull → ifnull, SCOPE_IDENTITY → last_insert_rowid,
-    /// TRY_CONVERT(DATETIME, x) → try_convert_datetime(x), 'yyyyMMdd' beside &lt; &gt; &lt;= &gt;= → 'yyyy-MM-dd',
+    /// TRY_CONVERT(DATETIME, x) → try_convert_datetime(x), DATEDIFF(DAY, a, b) → datediff_day(a, b),
+    /// 'yyyyMMdd' beside &lt; &gt; &lt;= &gt;= → 'yyyy-MM-dd',
     /// SELECT [DISTINCT] TOP n … → SELECT … LIMIT n, N'..' → '..' (done by the lexer), @Var → @var.</summary>
     static string Rewrite(List<Tok> t)
     {
@@ -150,6 +172,11 @@ sealed class TSql(SqliteConnection db)
             else if (tok.Kind == K.Word && tok.Is("TRY_CONVERT") && At(Next(i), "(") && At(Next(Next(i)), "DATETIME") && At(Next(Next(Next(i))), ","))
             {
                 sb.Append("try_convert_datetime(");
+                i = Next(Next(Next(i)));
+            }
+            else if (tok.Kind == K.Word && tok.Is("DATEDIFF") && At(Next(i), "(") && At(Next(Next(i)), "DAY") && At(Next(Next(Next(i))), ","))
+            {
+                sb.Append("datediff_day(");
                 i = Next(Next(Next(i)));
             }
             else if (tok.Kind == K.Word && tok.Is("TOP") && (At(Prev(i), "SELECT") || At(Prev(i), "DISTINCT") && At(Prev(Prev(i)), "SELECT")))

@@ -73,7 +73,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         bool isExceptionProd = false;
                         foreach (var manufacturer in SprWyjatkuProducentow())
                         {
-                            if (manufacturer == aso.ID_PROD.ToString())
+                            if (manufacturer == aso.ID_PROD.ToUpper().Replace(" ", ""))
                             {
                                 isExceptionProd = true;
                             }

@@ -56,7 +56,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                                     NIP = (reader["NIP"].ToString().Replace("-", "") == String.Empty) ? "0000000000" : reader["NIP"].ToString(),
                                     ST_MOB = Int32.Parse(reader["Zablokowany"].ToString())
                                 };
-                                if (!_dataList.Contains(base_klt))
+                                if (!_dataList.OfType<FileStruct.KLT>().Any(k => k.ID_MAG == base_klt.ID_MAG && k.ID_KLT == base_klt.ID_KLT))
                                 {
                                     if (base_klt.ID_KLT != "1" && base_klt.NAZWA != "Sprzedaż detaliczna")
                                     {

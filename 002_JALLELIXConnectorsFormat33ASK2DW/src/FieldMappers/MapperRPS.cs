@@ -274,7 +274,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                             case "Ceny zakupu w cenie sprzedaży":
                                 rPS_POZ.CENA_NETTO = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
                                 rPS_POZ.WART_NETTO = decimal.Parse(sqlReader["Ilosc"].ToString()) * decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
+                                rPS_POZ.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
                                 rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
                                 rPS_POZ.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)

@@ -513,7 +513,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                 {
                     case "Nazwa": return "a.Nazwa";
                     case "Indeks_katalogowy": return "a.Indeks_katalogowy";
-                    case "Indeks_handlowy": return "a.Indeks_katalogowy";
+                    case "Indeks_handlowy": return "a.Indeks_handlowy";
                     case "Nazwa kategorii": return "ka.Nazwa";
                     case "Kategoria wielopoziomowa": return "katree.Nazwa";
                     case "Wyroznik": return "a.wyroznik";

@@ -8,12 +8,13 @@ using System.Xml.Serialization;
 namespace InstalatorCore.Configuration
 {
     /// <summary>
-    /// The product catalogue, one XML document: the newest installer version, the telemetry licence,
+    /// The product catalogue, one XML document: the newest installer version and its address, the telemetry licence,
     /// the screen texts, the SQL Server requirement, the table of Windows builds and the products.
     /// </summary>
     public class InstallerConfiguration
     {
         public string ClientVersion { get; set; }
+        public string ClientUrlPath { get; set; }
         public string TelemetryPath { get; set; }
 
         [XmlElement]

@@ -29,6 +29,8 @@ namespace InstalatorCore.Configuration
 
         internal static string GetCatalogueUrl() => GetAddress("Catalogue");
 
+        internal static string GetTlsUpdateUrl() => GetAddress(Environment.Is64BitOperatingSystem ? "TlsUpdateX64" : "TlsUpdateX86");
+
         private static string GetAddress(string name)
         {
             return ProgramConfiguration.Instance.ReadAddress(GetMode(Environment.CommandLine), name);

@@ -79,6 +79,11 @@ namespace Instalator
             {
                 ProgramConfiguration.Instance.ClearForceSqlInstallation();
             }
+            else
+            {
+                // The duplicate has already asked to shut down; nothing more of start-up runs.
+                return;
+            }
 
             OSHelper.RemoveTaskFromTaskScheduler();
 
@@ -171,7 +176,7 @@ namespace Instalator
                 // address answers, a CA update is needed, the configuration is not local, no TLS
                 // installation is pending and the CA certificates are missing. An offline machine
                 // goes straight to the installation check.
-                if (OSHelper.CheckOnline("http://storage.ralsavel.example/storage/offline.html")
+                if (OSHelper.CheckOnline(ProgramMode.GetOnlineCheckUrl())
                     && te.CheckCAUpdateRequired()
                     && !ConfigurationRepository.IsLocal
                     && !te.CheckInstallationRequired()

@@ -7,7 +7,7 @@
  *     <DownloadPath>..</DownloadPath> <InstallationPath>..</InstallationPath> <OnlyDownloadMode>false</OnlyDownloadMode>
  *     <AllowForceSqlInstallation>false</AllowForceSqlInstallation> <AllowDownloadAll>false</AllowDownloadAll>
  *     <LocalCatalogue>catalogue.xml</LocalCatalogue>
- *     <Addresses Mode="Normal"> <Catalogue>..</Catalogue> <LogApi>..</LogApi> <Token>..</Token> <FileLogApi>..</FileLogApi> </Addresses>
+ *     <Addresses Mode="Normal"> <Catalogue>..</Catalogue> <OnlineCheck>..</OnlineCheck> <LogApi>..</LogApi> <Token>..</Token> <FileLogApi>..</FileLogApi> </Addresses>
  *     (and, for the TLS update of Windows 7, <TlsUpdateX64>..</TlsUpdateX64> <TlsUpdateX86>..</TlsUpdateX86> in each group)
  *   </Settings>
  */

@@ -27,6 +27,8 @@ namespace InstalatorCore.Configuration
 
         public static string GetFileLogApiUrl() => GetAddress("FileLogApi");
 
+        public static string GetOnlineCheckUrl() => GetAddress("OnlineCheck");
+
         internal static string GetCatalogueUrl() => GetAddress("Catalogue");
 
         internal static string GetTlsUpdateUrl() => GetAddress(Environment.Is64BitOperatingSystem ? "TlsUpdateX64" : "TlsUpdateX86");

@@ -154,7 +154,7 @@ namespace Instalator.Commons
             ProductDetails = productDetails.ToList();
             IsSelected = isSelected;
             Last = ProductDetails.OrderBy(p => p.Version).LastOrDefault();
-            IsActive = !ComponentVersion.IsBlocked && string.Compare(Last?.DisplayVersion ?? "", ComponentVersion.VersionNumber) <= 0;
+            IsActive = !ComponentVersion.IsBlocked && CompareVersions(Last?.DisplayVersion ?? "", ComponentVersion.VersionNumber) <= 0;
             SpaceRequiredForInstallation = CalculateSpaceRequiredForInstallation();
         }
 
@@ -204,25 +204,29 @@ namespace Instalator.Commons
         {
             if (Component.Symbol == "SQL Server")
             {
-                if (Environment.Is64BitOperatingSystem)
-                {
-                    return Directory.EnumerateFiles(@"C:\Program Files\Microsoft SQL Server\", "*.cab", SearchOption.AllDirectories)
+                // SQL Server setup logs under Program Files on 32- and 64-bit Windows alike; the newest of today.
+                var folder = @"C:\Program Files\Microsoft SQL Server\";
+                return !Directory.Exists(folder) ? null : Directory.EnumerateFiles(folder, "*.cab", SearchOption.AllDirectories)
                         .Where(p => p.IndexOf(DateTime.Today.ToString("yyyyMMdd")) >= 0)
                         .OrderBy(p => p)
                         .LastOrDefault();
-                }
-                else
-                {
-                    return Directory.EnumerateFiles(@"C:\Program Files (x86)\Microsoft SQL Server\", "*.cab", SearchOption.AllDirectories)
-                        .Where(p => p.IndexOf(DateTime.Today.ToString("yyyyMMdd")) >= 0)
-                        .OrderBy(p => p)
-                        .FirstOrDefault();
-                }
             }
             else
             {
                 return Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(ComponentVersion.Installation.LocalPath) + ".log");
             }
+        }
+
+        /// <summary>
+        /// Compares version numbers part by part, so "10.0" is above "9.0"; when either is no version
+        /// number (such as an empty one) they compare as text.
+        /// </summary>
+        public static int CompareVersions(string a, string b)
+        {
+            Version Parse(string s) => Version.TryParse(s, out var v) || Version.TryParse(s + ".0", out v) ? v : null;
+            var va = Parse(a);
+            var vb = Parse(b);
+            return va != null && vb != null ? va.CompareTo(vb) : string.Compare(a ?? "", b ?? "", StringComparison.OrdinalIgnoreCase);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

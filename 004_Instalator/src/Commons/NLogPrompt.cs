@@ -25,7 +25,7 @@ namespace Instalator.Commons
                     {
                         Content = new SendFeedback
                         {
-                            Message = string.IsNullOrEmpty(GlobalMessages.Messages[51]) ? fallbackMessage : GlobalMessages.Messages[51].Replace("\\n", Environment.NewLine),
+                            Message = GlobalMessages.Messages.Count <= 51 || string.IsNullOrEmpty(GlobalMessages.Messages[51]) ? fallbackMessage : GlobalMessages.Messages[51].Replace("\\n", Environment.NewLine),
                             Caption = "Błąd",
                             MessageType = "Error",
                         },

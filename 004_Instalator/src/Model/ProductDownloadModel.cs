@@ -343,7 +343,7 @@ namespace Instalator.Model
                 // Plik niezgodny
                 else if (!result && File.Exists(item.LocalPath))
                 {
-                    item.Component.IsDownloadFailed = true;
+                    if (item.Component != null) item.Component.IsDownloadFailed = true;
                     _failed.Add(item);
                 }
             }
@@ -382,8 +382,8 @@ namespace Instalator.Model
             }
             else
             {
-                _logger.Error("Nie uzyskano dostępu do katalogu " + _currentComponent.UrlPath);
-                OnDownloadPathError(_currentComponent.UrlPath);
+                _logger.Error("Nie uzyskano dostępu do katalogu " + _currentComponent.LocalPath);
+                OnDownloadPathError(_currentComponent.LocalPath);
             }
         }
 
@@ -396,7 +396,7 @@ namespace Instalator.Model
             if (_currentComponent == null)
                 return;
 
-            var newPath = _currentComponent.LocalPath.Replace("tmp", "");
+            var newPath = _currentComponent.LocalPath;
             if (FileHelper.MoveRenameFile(_currentComponent.LocalPath + "tmp", newPath))
             {
                 FileHelper.SetFileCreatedTime(_currentComponent.LocalPath, DateTime.Now);
@@ -454,13 +454,20 @@ namespace Instalator.Model
             //Jeżeli pobieranie nie jest anulowane
             if (!e.Cancelled)
             {
-                RenameAndSetCreatedTime();
-                DownloadRemainig();
-
-                if (_remainingItems.Count == 0 && _failed.Count == 0)
+                // A failed download counts as a failed item, so that it is not requested again at once.
+                if (e.Error != null && _currentComponent != null)
                 {
-                    OnAllItemsDownloaded(true);
+                    if (_currentComponent.Component != null) _currentComponent.Component.IsDownloadFailed = true;
+                    _failed.Add(_currentComponent);
+                    _remainingItems.Remove(_currentComponent);
                 }
+                else
+                {
+                    RenameAndSetCreatedTime();
+                }
+
+                // Raises AllItemsDownloaded once nothing remains.
+                DownloadRemainig();
             }
             //Jeżeli pobieranie jest anulowane
             else if (_remainingItems.Count == 0 && _failed.Count > 0)

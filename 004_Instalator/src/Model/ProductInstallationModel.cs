@@ -286,7 +286,9 @@ namespace Instalator.Model
             catch (Exception e)
             {
                 _logger.Error(e);
-                throw;
+                component.IsInstalling = false;
+                component.IsInstallationFailed = true;
+                return false;
             }
 
         }

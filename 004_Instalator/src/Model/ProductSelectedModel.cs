@@ -1,4 +1,5 @@
 using Instalator.Commons;
+using InstalatorCore.Configuration;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -32,9 +33,9 @@ namespace Instalator.Model
             return Math.Max(requiredSpace, requiredSpaceMin);
         }
 
-        public long AvailableSpace()
+        public long AvailableSpace(string path)
         {
-            var driveInfo = new DriveInfo(@"c:\");
+            var driveInfo = new DriveInfo(Path.GetPathRoot(Path.GetFullPath(path)));
 
             return driveInfo.AvailableFreeSpace;
         }
@@ -42,7 +43,7 @@ namespace Instalator.Model
         public bool CheckEnoughSpaceForDownload(List<ComponentVersionExtended> components)
         {
             long required = CalculateRequiredSpaceForDownload(components);
-            long available = AvailableSpace();
+            long available = AvailableSpace(ProgramConfiguration.Instance.ReadConfiguration().DownloadPath);
             _logger.Info($"Dostępne miejsce {available} B wymagane miejsce do pobrania {required} B");
 
             return available > required;
@@ -51,7 +52,7 @@ namespace Instalator.Model
         public bool CheckEnoughSpaceForInstallation(List<ComponentVersionExtended> components)
         {
             long required = CalculateRequiredSpaceForInstallation(components);
-            long available = AvailableSpace();
+            long available = AvailableSpace(ProgramConfiguration.Instance.ReadConfiguration().InstallationPath);
 
             _logger.Info($"Dostępne miejsce {available} B wymagane miejsce do instalacji {required} B");
 

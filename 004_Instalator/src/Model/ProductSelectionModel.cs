@@ -75,7 +75,7 @@ namespace Instalator.Model
             }
             else
             {
-                if (OSHelper.CheckOnline("http://storage.installer.example/storage/offline.html"))
+                if (OSHelper.CheckOnline(ProgramMode.GetOnlineCheckUrl()))
                 {
                     _configurationRepository.LoadRemote(quality =>
                     {
@@ -90,6 +90,7 @@ namespace Instalator.Model
                     Mediator.NotifyColleagues("NoInternetAccess", true);
                     Mediator.NotifyColleagues("OnlineStatus", false);
                     _logger.Info("Brak internetu");                
+                    OnConfigurationDownloadFailed(this, new ErrorEventArgs(new System.Net.WebException("Brak internetu")));
                 }
             }
         }
@@ -199,7 +200,7 @@ namespace Instalator.Model
             {
                 foreach (var sql in sqlServers)
                 {
-                    if (_componentCheck.IsInstallable(sql, windowsTypes) && string.Compare(sql.VersionNumber, cfgm.MinVersion, StringComparison.OrdinalIgnoreCase) > 0)
+                    if (_componentCheck.IsInstallable(sql, windowsTypes) && ComponentVersionExtended.CompareVersions(sql.VersionNumber, cfgm.MinVersion) >= 0)
                     {
                         candidates.Add(sql);
                     }
@@ -208,7 +209,7 @@ namespace Instalator.Model
 
             if (candidates.Any())
             {
-                var sqlServerVersion = candidates.OrderByDescending(p => p.VersionNumber).First();
+                var sqlServerVersion = candidates.OrderByDescending(p => p.VersionNumber, Comparer<string>.Create(ComponentVersionExtended.CompareVersions)).First();
                 var component = sqlServerVersion.ConvertToComponent( AllComponents);
 
                 SqlServer = new ComponentVersionExtended(component, sqlServerVersion, new List<ProductDetails>(), false);
@@ -226,8 +227,12 @@ namespace Instalator.Model
                 .Where(p => p.Symbol == "RALSAVEL DEMO")?
                 .FirstOrDefault()?
                 .ComponentVersion?
-                .OrderByDescending(p => p.VersionName)?
+                .OrderByDescending(p => p.VersionNumber, Comparer<string>.Create(ComponentVersionExtended.CompareVersions))?
                 .FirstOrDefault();
+            if (targetMs == null)
+            {
+                return;
+            }
 
             var details = _componentCheck.CheckInstalled(targetMs);
             if (details.Any())

@@ -17,6 +17,8 @@ namespace Instalator.SilentMode
         {
             _productDownloadModel = new ProductDownloadModel();
             _productDownloadModel.AllItemsDownloaded += ProductDownloadModel_AllItemsDownloaded;
+            _productDownloadModel.DownloadPathError += (s, e) => Environment.Exit((int)ExitCode.DownloadFailed);
+            _productDownloadModel.DownloadTimeout += (s, e) => Environment.Exit((int)ExitCode.DownloadFailed);
         }
 
         private void ProductDownloadModel_AllItemsDownloaded(object sender, ProductDownloadedEventArgs e)

@@ -18,6 +18,8 @@ namespace Instalator.SilentMode
         {
             _productInstallationModel = new ProductInstallationModel();
             _productInstallationModel.InstlallationCompleted += _productInstallationModel_InstlallationCompleted;
+            _productInstallationModel.InstallationFailed += (s, e) => Environment.Exit((int)ExitCode.InstallationFailed);
+            _productInstallationModel.RestartRequired += (s, e) => Environment.Exit((int)ExitCode.RestartRequeried);
         }
 
         private void _productInstallationModel_InstlallationCompleted(object sender, InstallationCompletedEventArgs e)

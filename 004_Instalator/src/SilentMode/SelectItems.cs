@@ -62,6 +62,7 @@ namespace Instalator.SilentMode
             if (components == null)
             {
                 _productSelectionModel.LoadComplete += ProductSelectionModel_LoadComplete;
+                _productSelectionModel.ConfigurationDownloadFailed += (s, e) => Environment.Exit((int)ExitCode.ConfigurationFailed);
                 _productSelectionModel.GetConfiguration();
             }
         }

@@ -20,5 +20,13 @@ namespace Instalator.View
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// Hands the list's whole selection to the view model after every change.
+        /// </summary>
+        private void ComponentsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as ProductSelectionViewModel)?.SelectionChangedCommand.Execute(ComponentsListView.SelectedItems);
+        }
     }
 }

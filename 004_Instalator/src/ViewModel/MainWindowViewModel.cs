@@ -88,7 +88,7 @@ namespace Instalator.ViewModel
             WindowsVersion = OSHelper.GetWindowsVersion();
             _logger.Info(WindowsVersion);
 
-            isOnline = OSHelper.CheckOnline("http://downloads.example/storage/offline.html");
+            isOnline = OSHelper.CheckOnline(ProgramMode.GetOnlineCheckUrl());
             EnableToggleOnline = isOnline && CurrentViewModel is ProductSelectionViewModel;
         }
 

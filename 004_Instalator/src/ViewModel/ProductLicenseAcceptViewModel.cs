@@ -184,6 +184,8 @@ namespace Instalator.ViewModel
 
                 ParametersBag.Remove("DownloadedComponents");
             }
+
+            ExecuteUpdateCheckedCounter();
         }
 
         private void OnNavigateInstallation()

@@ -321,12 +321,13 @@ namespace Instalator.ViewModel
         }
 
         /// <summary>
-        /// On failure only the spinner is hidden. Nothing is populated and Loaded keeps its earlier
-        /// value.
+        /// On failure the spinner is hidden and the main window tells of it. Nothing is populated
+        /// and Loaded keeps its earlier value.
         /// </summary>
         private void model_ConfigurationDownloadFailed(object sender, ErrorEventArgs e)
         {
             ShowSpinner = false;
+            Navigator.MainWindowViewModel.ShowConfigurationDownloadFailed = true;
         }
 
         /// <summary>
@@ -337,6 +338,7 @@ namespace Instalator.ViewModel
         private void Model_LoadComplete(object sender, EventArgs e)
         {
             ShowSpinner = false;
+            Navigator.MainWindowViewModel.ShowConfigurationDownloadFailed = false;
             ApplyBindingsOwnComponents();
             ApplyBindingsPreviouslySelected();
             FindUnsupportedPrograms();
@@ -591,11 +593,10 @@ namespace Instalator.ViewModel
         {
             if (selectedComponents.Any(p => p.Component.SuggestDemo))
             {
-                // The versions are compared as text with the current culture, not as numbers. A
-                // missing DisplayVersion becomes "", so any non-empty VersionNumber counts as
-                // newer. If RalsavelDemo is null, both sides are "" and the result is 0, so the
-                // demo is disabled.
-                if (string.Compare(RalsavelDemo?.ComponentVersion?.VersionNumber ?? "", RalsavelDemo?.Last?.DisplayVersion ?? "") > 0)
+                // The versions are compared part by part. A missing DisplayVersion becomes "", so
+                // any non-empty VersionNumber counts as newer. If RalsavelDemo is null, both sides
+                // are "" and the result is 0, so the demo is disabled.
+                if (ComponentVersionExtended.CompareVersions(RalsavelDemo?.ComponentVersion?.VersionNumber ?? "", RalsavelDemo?.Last?.DisplayVersion ?? "") > 0)
                 {
                     AllowSelectDemo = true;
                     return;

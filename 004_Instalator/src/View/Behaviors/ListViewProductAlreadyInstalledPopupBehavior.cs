@@ -122,15 +122,15 @@ namespace Instalator.View.Behaviors
                                 }
 
                                 if (listView.IsVisible &&
-                                    addedComponents.Any(p => p.Component.Symbol != "WAPROZDF" && p.Component.Symbol != "WAPROUPDATE" &&      //WAPROZDF i WAPOUPDATE nie trzeba updatować
+                                    addedComponents.FirstOrDefault(p => p.Component.Symbol != "WAPROZDF" && p.Component.Symbol != "WAPROUPDATE" &&      //WAPROZDF i WAPOUPDATE nie trzeba updatować
                                                              Version.TryParse(p.ComponentVersion.VersionNumber, out var pVersion) &&
                                                              p.Last != null && p.Last.Version != null && (pVersion.Major > p.Last.Version.Major || (pVersion.Major >= p.Last.Version.Major &&     //nowsza wersja major
-                                                                 pVersion.Minor / 10 - p.Last.Version.Minor / 10 >= 1)))) // lub zmiana wersji w minorze np. z 899 na co najmniej 900
+                                                                 pVersion.Minor / 10 - p.Last.Version.Minor / 10 >= 1))) is ComponentVersionExtended upgrade) // lub zmiana wersji w minorze np. z 899 na co najmniej 900
                                 {
                                     var msg = dependencyObject.GetValue(MessageRequiresSqlUpdateProperty).ToString();
 
-                                    var latestVersion = addedComponents.Select(p => p.ComponentVersion.VersionNumber).FirstOrDefault();
-                                    var currentVersion = addedComponents.Where(p => p.Last != null).Select(p => p.Last.DisplayVersion).FirstOrDefault();
+                                    var latestVersion = upgrade.ComponentVersion.VersionNumber;
+                                    var currentVersion = upgrade.Last.DisplayVersion;
 
                                     msg = msg.Replace("{0}", currentVersion).Replace("{1}", latestVersion);
 

@@ -1,7 +1,6 @@
 using InstalatorCore.Components.Abstract;
 using InstalatorCore.Components.DatabaseEntities.Types;
 using InstalatorCore.Windows;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -55,7 +54,7 @@ namespace InstalatorCore.Components
                 return true;
             }
 
-            var build = GetWindowsBuild();
+            var build = int.TryParse(OSHelper.GetWindowsBuild(), out var number) ? number : Environment.OSVersion.Version.Build;
             var current = windowsTypes
                 .Select(p => new { p.Id, Build = int.TryParse(p.WindowsTypeBuild, out var b) ? b : int.MaxValue })
                 .Where(p => p.Build <= build)
@@ -71,12 +70,6 @@ namespace InstalatorCore.Components
                 .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .SelectMany(p => Process.GetProcessesByName(p.Trim()))
                 .ToArray();
-        }
-
-        private int GetWindowsBuild()
-        {
-            var value = _registryCheck.GetValue(RegistryHive.LocalMachine, RegistryView.Default, @"SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber") as string;
-            return int.TryParse(value, out var build) ? build : Environment.OSVersion.Version.Build;
         }
     }
 }

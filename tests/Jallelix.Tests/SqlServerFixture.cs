@@ -20,25 +20,15 @@ namespace Jallelix.Tests
 
         public SqlServerFixture(string connectorVersion, string dataScript)
         {
-            var root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "RALSAVEL.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            var stub = Path.Combine(root, "stubs", "SqlServer");
+            var stub = Path.Combine(Root, "stubs", "SqlServer");
             var dll = Directory.GetFiles(Path.Combine(stub, "bin"), "SqlServer.dll", SearchOption.AllDirectories).First();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             Directory.CreateDirectory(Folder);
             _server = Process.Start(new ProcessStartInfo("dotnet",
                 string.Format("\"{0}\" {1} \"{2}\" \"{3}\" \"{4}\"", dll, port, Path.Combine(Folder, "erp.db"),
-                    Path.Combine(stub, "erp.sql"), Path.Combine(root, "tests", "Jallelix.Tests", "Data", dataScript)))
+                    Path.Combine(stub, "erp.sql"), Path.Combine(Root, "tests", "Jallelix.Tests", "Data", dataScript)))
             { UseShellExecute = false });
-            for (var started = DateTime.Now; ; Thread.Sleep(200))
-            {
-                try { new TcpClient("127.0.0.1", port).Close(); break; }
-                catch (SocketException) when (DateTime.Now - started < TimeSpan.FromSeconds(30) && !_server.HasExited) { }
-            }
+            WaitForPort(port, _server);
 
             Configuration = Settings.Reset();
             Configuration.ConnectorVersion = connectorVersion;
@@ -46,6 +36,37 @@ namespace Jallelix.Tests
             Configuration.ExportFolder = Path.Combine(Folder, "Export");
             Configuration.ImportFolder = Path.Combine(Folder, "Import");
             Directory.CreateDirectory(Configuration.ImportFolder);
+        }
+
+        /// <summary>The folder of the solution, above the tests' program folder.</summary>
+        public static string Root
+        {
+            get
+            {
+                var root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "RALSAVEL.sln")))
+                    root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+                return root;
+            }
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Waits until the started server accepts connections on the port (30 s at most, or until it exits).</summary>
+        public static void WaitForPort(int port, Process server)
+        {
+            for (var started = DateTime.Now; ; Thread.Sleep(200))
+            {
+                try { new TcpClient("127.0.0.1", port).Close(); break; }
+                catch (SocketException) when (DateTime.Now - started < TimeSpan.FromSeconds(30) && !server.HasExited) { }
+            }
         }
 
         public string ExportedFile(string kind)

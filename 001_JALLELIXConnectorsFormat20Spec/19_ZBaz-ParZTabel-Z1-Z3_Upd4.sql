@@ -24,8 +24,8 @@ SELECT r.ConfigReportId, r.ReportCode, r.Kod, r.Opis, r.FormatCode, r.ProducerSc
     dh.DataSprzedazy AS DataRaportu, a.Producent, a.Nazwa AS Produkt, a.Indeks_katalogowy AS NrKatalogowy, a.KodKreskowy, k.NAZWA AS Odbiorca,
     1 AS LiczbaBaz, DB_NAME() AS ListaBaz, SUM(p.Ilosc - isnull(p.IloscBylo, 0)) AS Ilosc,
     SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0)) AS WartoscNetto,
-    SUM((p.Ilosc - isnull(p.IloscBylo, 0)) * p.CenaZakupuNetto) AS WartoscZakupuNetto,
-    SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0) - (p.Ilosc - isnull(p.IloscBylo, 0)) * p.CenaZakupuNetto) AS ZyskNetto
+    SUM((p.Ilosc - isnull(p.IloscBylo, 0)) * isnull(p.CenaZakupuNetto, 0)) AS WartoscZakupuNetto,
+    SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0) - (p.Ilosc - isnull(p.IloscBylo, 0)) * isnull(p.CenaZakupuNetto, 0)) AS ZyskNetto
 FROM DOKUMENT_HANDLOWY dh
 JOIN MAGAZYN mag ON mag.IdMagazynu = dh.IdMagazynu
 JOIN POZYCJA_DOKUMENTU p ON p.IdDokumentuHandlowego = dh.IdDokumentuHandlowego
@@ -41,8 +41,8 @@ SELECT DB_NAME() AS ConfigDbName, c.ConfigId, r.ConfigReportId, r.ReportCode, r.
     f.Nazwa AS CompanyName, r.FormatCode, r.ProducerScopeType, r.ProducerScopeCode, r.ProducerScopeName,
     dh.DataSprzedazy AS DataRaportu, a.Producent, a.Nazwa AS Produkt, a.Indeks_katalogowy AS NrKatalogowy, a.KodKreskowy, k.NAZWA AS Odbiorca,
     SUM(p.Ilosc - isnull(p.IloscBylo, 0)) AS Ilosc, SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0)) AS WartoscNetto,
-    SUM((p.Ilosc - isnull(p.IloscBylo, 0)) * p.CenaZakupuNetto) AS WartoscZakupuNetto,
-    SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0) - (p.Ilosc - isnull(p.IloscBylo, 0)) * p.CenaZakupuNetto) AS ZyskNetto
+    SUM((p.Ilosc - isnull(p.IloscBylo, 0)) * isnull(p.CenaZakupuNetto, 0)) AS WartoscZakupuNetto,
+    SUM(p.WartoscNetto - isnull(p.WartoscNettoBylo, 0) - (p.Ilosc - isnull(p.IloscBylo, 0)) * isnull(p.CenaZakupuNetto, 0)) AS ZyskNetto
 FROM DOKUMENT_HANDLOWY dh
 JOIN MAGAZYN mag ON mag.IdMagazynu = dh.IdMagazynu
 JOIN FIRMA f ON f.IdFirmy = mag.IdFirmy

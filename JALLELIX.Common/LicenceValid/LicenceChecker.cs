@@ -36,6 +36,11 @@ namespace JALLELIX.Common.LicenceValid
                     : new StreamReader(response.GetResponseStream()).ReadToEnd().Trim();
                 return false;
             }
+            catch (Exception ex) when (ex is UriFormatException || ex is NotSupportedException)
+            {
+                validationMessage = "Błędny adres serwera licencji: " + ex.Message;
+                return false;
+            }
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Jallelix.Tests
                 Assert.Equal(new[]
                 {
                     "AGREGAT;;0;1;R1;SPRZEDAZ;Sprzedaż ACME;;;0;;;F20;PRODUCENT;ACME;Acme S.A.;2024-03-05;ACME;Kawa;K-501;5900000000017;Sklep Jan;1;ERP;6.0000;60.00;42.00;18.00",
-                    "AGREGAT;;0;1;R1;SPRZEDAZ;Sprzedaż ACME;;;0;;;F20;PRODUCENT;ACME;Acme S.A.;2024-03-05;ACME;Kawa;K-501;5900000000017;Sklep Ola;1;ERP;2.0000;20.00;14.00;6.00",
+                    "AGREGAT;;0;1;R1;SPRZEDAZ;Sprzedaż ACME;;;0;;;F20;PRODUCENT;ACME;Acme S.A.;2024-03-05;ACME;Kawa;K-501;5900000000017;Sklep Ola;1;ERP;2.0000;20.00;0.00;20.00",
                     "AGREGAT;;0;1;R1;SPRZEDAZ;Sprzedaż ACME;;;0;;;F20;PRODUCENT;ACME;Acme S.A.;2024-03-10;ACME;Kawa;K-501;5900000000017;Sklep Jan;1;ERP;-1.0000;-10.00;-7.00;-3.00"
                 }, Lines(server, "R1_SPRZEDAZ"));
                 Assert.Equal(new[]
@@ -69,7 +69,7 @@ namespace Jallelix.Tests
                 server.Configuration.SelectedWarehouses.Add(new WarehouseSetting { Symbol = "MAG2" });
                 new JallelixConnectorService(Version).Export();
 
-                Assert.Equal(new[] { "Sklep Ola;1;ERP;2.0000;20.00;14.00;6.00" },
+                Assert.Equal(new[] { "Sklep Ola;1;ERP;2.0000;20.00;0.00;20.00" },
                     Lines(server, "R1_SPRZEDAZ").Select(line => line.Substring(line.IndexOf("Sklep", StringComparison.Ordinal))));
             }
         }

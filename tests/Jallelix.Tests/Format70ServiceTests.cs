@@ -64,6 +64,15 @@ namespace Jallelix.Tests
 
                 var customers = XDocument.Parse(server.ExportedFile("CUS")).Root.Element("customers").Elements("customer");
                 Assert.Equal(new[] { "1005", "1" }, customers.Select(c => c.Element("customer_id").Value));
+
+                Directory.Delete(server.Configuration.ExportFolder, true);
+                server.Configuration.ClientExportRangeType = ClientExportRangeTypes.WszyscyPracownicy;
+                server.Configuration.ClientFieldIdent = "Kategoria Pole1";
+                server.Configuration.ValueIdentClients = "Sieć";
+                Export();
+                customers = XDocument.Parse(server.ExportedFile("CUS")).Root.Element("customers").Elements("customer");
+                Assert.Equal(new[] { "1006", "1" }, customers.Select(c => c.Element("customer_id").Value));
+                Assert.Equal(20m, Value(XDocument.Parse(server.ExportedFile("SAL")).Root, "checksum_value"));
             }
         }
 

@@ -21,6 +21,10 @@ namespace Jallelix.Tests
             Assert.False(LicenceChecker.IsLicenceValid(out message));
             Assert.Contains("nie odpowiada", message);
 
+            configuration.LicenceServerUrl = "127.0.0.1:1/x";
+            Assert.False(LicenceChecker.IsLicenceValid(out message));
+            Assert.StartsWith("Błędny adres serwera licencji", message);
+
             var port = SqlServerFixture.FreePort();
             using (var server = Process.Start(new ProcessStartInfo("python3",
                 "\"" + Path.Combine(SqlServerFixture.Root, "stubs", "LicenceServer", "licence_server.py") + "\" " + port) { UseShellExecute = false }))

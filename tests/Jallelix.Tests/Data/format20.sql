@@ -12,5 +12,5 @@ INSERT INTO DOKUMENT_HANDLOWY (IdDokumentuHandlowego, IdMagazynu, IdKontrahenta,
   VALUES (1, 1, 1005, 'FV', '2024-03-05', '2024-03-05'), (2, 2, 1006, 'FV', '2024-03-05', '2024-03-05'),
          (3, 1, 1005, 'FVk', '2024-03-10', '2024-03-10'), (4, 1, 1005, 'FV', '2024-04-02', '2024-04-02');
 INSERT INTO POZYCJA_DOKUMENTU (IdPozycji, IdDokumentuHandlowego, IdArtykulu, CzyPozycjaKorekty, Ilosc, IloscBylo, WartoscNetto, WartoscNettoBylo, CenaZakupuNetto)
-  VALUES (11, 1, 501, 0, 6, 0, 60, 0, 7), (21, 2, 501, 0, 2, 0, 20, 0, 7), (22, 2, 502, 0, 4, 0, 20, 0, 3),
+  VALUES (11, 1, 501, 0, 6, 0, 60, 0, 7), (21, 2, 501, 0, 2, 0, 20, 0, NULL), (22, 2, 502, 0, 4, 0, 20, 0, 3),
          (31, 3, 501, 1, 5, 6, 50, 60, 7), (41, 4, 501, 0, 9, 0, 90, 0, 7);

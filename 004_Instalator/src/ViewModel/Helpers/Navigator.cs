@@ -133,11 +133,11 @@ namespace Instalator.ViewModel.Helpers
             if (s is ProductInstallationViewModel viewmodel)
             {
                 Instalator.Model.ProductInstallationModel model;
-                // The saved model is never cleared here, so every later notification from the
-                // installation screen reuses it instead of creating a new one.
+                // The saved model goes to the first installation screen only; later ones get a new one.
                 if (_productInstallationModelSaved != null)
                 {
                     model = _productInstallationModelSaved;
+                    _productInstallationModelSaved = null;
                 }
                 else
                 {

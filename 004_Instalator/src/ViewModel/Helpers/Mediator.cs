@@ -1,7 +1,8 @@
 /*
  * String-keyed messages between models, view models and App. Every callback registered under a key
  * is called, on the thread that sends the message, with its payload; a key that nobody registered
- * is ignored. A callback registered again under its key (the same method on the same object) is kept once. A callback may register others while it runs: they hear the next message.
+ * is ignored. A callback registered again under its key (the same method on the same object) is kept
+ * once. A callback may register others while it runs: they hear the next message.
  */
 using System;
 using System.Collections.Generic;

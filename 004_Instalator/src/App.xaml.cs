@@ -227,6 +227,7 @@ namespace Instalator
 
                             // give old process 5 seconds to exit
                             process.WaitForExit(5 * 1000);
+                            process.Dispose();
                         }
                         catch (ArgumentException)
                         {

@@ -77,6 +77,28 @@ namespace Jallelix.Tests
         }
 
         [Fact]
+        public void CompetitorProductsAreMarkedByTheTradeIndexAndAValueListKeepsToItsProducts()
+        {
+            using (var server = Start())
+            {
+                server.Configuration.CanExportCompetitionProducts = true;
+                server.Configuration.CompetitionProductsFieldIdent = "Indeks_handlowy";
+                foreach (var valueList in new[] { false, true })
+                {
+                    if (valueList)
+                    {
+                        Directory.Delete(server.Configuration.ExportFolder, true);
+                        server.Configuration.MethodIdentProducts = MethodsIdentField.listaWartosci;
+                        server.Configuration.ValueIdentProducts = "'ACME'";
+                    }
+                    Export();
+                    var products = XDocument.Parse(server.ExportedFile("PRO")).Root.Element("products").Elements("product");
+                    Assert.Equal(valueList ? new[] { "501" } : new[] { "501", "502" }, products.Select(p => p.Element("product_id").Value));
+                }
+            }
+        }
+
+        [Fact]
         public void PurchasePriceModeReplacesSalesValues()
         {
             using (var server = Start())

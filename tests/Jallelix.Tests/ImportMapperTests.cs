@@ -15,10 +15,11 @@ namespace Jallelix.Tests
         public void Format33OrderTextBecomesAnOrder()
         {
             Settings.Reset();
-            var order = new Format33.OrderMapper().MapOrderFields(Lines(
+            var lines = Lines(
                 "2;MAG1;ZAM/7;PH-12;Nowak;Jan;1005;Sklep;Kraków;Długa;3;123;STD;2024-03-05;2024-03-07;0;pilne;0;0;",
                 "1;501;5900000000017;Kawa;2;1.5;kg;0",
-                "2;502;;Herbata;4;0.25;szt;0"));
+                "2;502;;Herbata;4;0.25;szt;0");
+            var order = new Format33.OrderMapper().MapOrderFields(lines);
 
             Assert.Equal(1005, order.Naglowek.IdKontrahenta);
             Assert.Equal("ZAM/7", order.Naglowek.Numer);
@@ -28,6 +29,7 @@ namespace Jallelix.Tests
             Assert.Equal("pilne", order.Naglowek.Uwagi);
             Assert.Equal(new[] { 501L, 502L }, order.Pozycje.Select(p => p.IdArtykulu));
             Assert.Equal(new[] { 1.5m, 0.25m }, order.Pozycje.Select(p => p.Ilosc));
+            Assert.Equal(new[] { 1, 2 }, new Format33.OrderMapperMobile().MapOrderFieldsMobile(lines).PozycjeMobile.Select(p => p.Ordinal));
         }
 
         [Fact]

@@ -52,6 +52,9 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         dok.Header.NR_ZAM = reader["NumerZamowienia"].ToString();
                         dok.Header.ID_STATUS = 0;
                         dok.Header.STATUS_OPIS = "";
+
+                        ildok++;
+                        newPtz.Add(dok);
                     }
                     
                     nrZamowienia = idZamowienia;
@@ -65,7 +68,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                     dok.Items.Add(pozycja);
                 }
                 reader.Close();
-                JallelixLogger.Info(string.Format("Suma RPS: {0}-il.dok., {1}-il.poz.", ildok, ilpoz));
+                JallelixLogger.Info(string.Format("Suma PTZ: {0}-il.dok., {1}-il.poz.", ildok, ilpoz));
             }
 
             JallelixLogger.Trace("PTZ - rows number: " + newPtz.Count);

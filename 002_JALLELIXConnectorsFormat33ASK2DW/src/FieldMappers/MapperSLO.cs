@@ -98,7 +98,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
         private void Map_ID_PROD(ref Dictionary<String, List<Object>> exportedData)
         {
-            if (Configuration.AllProducentsExport)
+            if (!Configuration.AllProducentsExport)
             {
                 foreach (Object _asoObj in exportedData["ASO"])
                 {

@@ -30,6 +30,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
             order_inner.NaglowekMobile.UserId = _parse.ToString(CultureInfo.InvariantCulture);
             order_inner.NaglowekMobile.CustomerId = Int64.Parse(order.Header.ID_KLT, CultureInfo.InvariantCulture);
 
+            int _ordinal = 0;
             foreach (FileStruct.ZAM_POZ _pozycja in order.Items)
             {
                 PozycjaTypeMobile _pozycjaTypeMobile = new PozycjaTypeMobile();
@@ -39,7 +40,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                 _pozycjaTypeMobile.DocumentId = "112233";
                 _pozycjaTypeMobile.Number = order.Header.NR_ZAM;
                 _pozycjaTypeMobile.ProductUniqueId = _pozycja.ID_ASO;
-                _pozycjaTypeMobile.Ordinal = 1;
+                _pozycjaTypeMobile.Ordinal = ++_ordinal;
                 _pozycjaTypeMobile.Quantity = _pozycja.ILOSC;
                 _pozycjaTypeMobile.UnitId = _pozycja.ID_JED;
                 order_inner.PozycjeMobile.Add(_pozycjaTypeMobile);

@@ -11,7 +11,7 @@ namespace Instalator.Commons
         public static void InitializeMessages(IEnumerable<string> messages)
         {
             var messagesList = messages.ToList();
-            if (messagesList.Count != Messages.Count)
+            if (!messagesList.SequenceEqual(Messages))
             {
                 Messages.Clear();
                 foreach (var message in messagesList)

@@ -207,7 +207,13 @@ namespace Instalator.Model
                     {
                         OnInstallationFailed(failedInstallations);
                     }
-                }, _cts.Token);
+                }, _cts.Token).ContinueWith(t =>
+                {
+                    // An error inside the task ends the installation as failed instead of leaving it waiting.
+                    _logger.Error(t.Exception, "Błąd instalacji - finalizowanie instlacji");
+                    Cleanup();
+                    OnInstallationFailed(Components.Where(p => !p.IsInstalled).ToList());
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {

@@ -159,6 +159,8 @@ namespace Instalator.ViewModel
             ShowLicenseUpgradePopup = false;
             if (ParametersBag.Get("DownloadedComponents") is System.Collections.Generic.List<ComponentVersionExtended> items)
             {
+                DownloadedComponents.Clear();
+                OwnComponents.Clear();
                 foreach (ComponentVersionExtended item in items)
                 {
                     item.IsLicenseAccepted = false;

@@ -38,6 +38,7 @@ namespace Instalator.View.Behaviors
         {
             if (depObj is Button button)
             {
+                button.Click -= Button_Click;
                 button.Click += Button_Click;
             }
         }

@@ -125,6 +125,7 @@ namespace Instalator.View.Behaviors
         {
             if (depObj is Button button)
             {
+                button.Click -= Button_Click;
                 button.Click += Button_Click;
             }
         }

@@ -251,7 +251,7 @@ namespace Instalator.View.Behaviors
             IEnumerable<int> itemsToKeepSelected = selectedItems.Where(p => p.AutoSelected == false)
                 .SelectMany(p => p.ComponentVersion.Depends)
                 .Where(p => p != null)          // jakoś sie wyszukały nulle
-                .Select(x => x.DependencyId);
+                .Select(x => x.DependencyId).ToList();
 
             //pobierz wszystkie automatycznie zaznaczone dodatki
             IEnumerable<ComponentVersionExtended> autoSelectedItems = selectedItems.Where(p => p.AutoSelected == true);

@@ -97,7 +97,7 @@ namespace Instalator.View.Behaviors
 
 						for (int i = 0; i < 5; i++)
 						{
-							if (documentViewer.Visibility == Visibility.Visible)
+							if (documentViewer.Dispatcher.Invoke(() => documentViewer.Visibility) == Visibility.Visible)
 							{
 								break;
 							}

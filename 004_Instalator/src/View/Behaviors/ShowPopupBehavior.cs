@@ -160,6 +160,7 @@ namespace Instalator.View.Behaviors
             {
                 if (!element.IsLoaded)
                 {
+                    element.Loaded -= FrameworkElement_Loaded;
                     element.Loaded += FrameworkElement_Loaded;
                 }
 

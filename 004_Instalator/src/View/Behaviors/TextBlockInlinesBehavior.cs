@@ -29,6 +29,7 @@ namespace Instalator.View.Behaviors
 		{
 			if (d is TextBlock txb)
 			{
+				txb.Inlines.Clear();
 				if (e.NewValue is string message && !string.IsNullOrEmpty(message))
 				{
 					var regex = new Regex("([\\s\\S]*?)'color=red'([\\s\\S]*?)'color'|([\\s\\S]*)",

@@ -22,7 +22,7 @@ namespace Instalator.View.Converters
             {
                 var listWords = (value as string).Split(' ').Skip(1);
 
-                return listWords.Aggregate(string.Empty, (aggregate, next) => aggregate += next);
+                return string.Join(" ", listWords);
             }
 
             return value;

@@ -87,9 +87,9 @@ namespace Instalator.View.Popups
 
         /// <summary>
         /// Keeps the value only if it names an existing directory. Anything else, including null,
-        /// empty or a path typed only partway, is replaced by the default configuration's
-        /// installation path. Since the text box pushes every keystroke, a half-typed path that is
-        /// not yet an existing folder is stored as the default instead.
+        /// empty or a folder not yet created, is replaced by the default configuration's
+        /// installation path. The text box pushes its text when it loses focus, so a path is checked
+        /// once it has been typed in full.
         /// </summary>
         static object coerceInstallationPath(DependencyObject d, object baseValue)
         {

@@ -3,8 +3,8 @@
  * be bound, and reports the choice as Result and as the host Window's DialogResult. When
  * CountDownOK goes from zero to a positive number, a one-second DispatcherTimer starts, and
  * Timer_Tick counts the value down, then confirms and closes the window as if OK were pressed. The
- * timer sits in a static field that every constructor replaces. Each button handler stops it
- * before closing, so no tick fires after the user has answered.
+ * timer belongs to each control. Each button handler stops it before closing, and so does
+ * Unloaded when the window is closed any other way, so no tick fires after the user has answered.
  */
 using System;
 using System.Windows;
@@ -112,16 +112,17 @@ namespace Instalator.View.Popups
         }
 
         /// <summary>
-        /// Because the field is static, all instances share it. Each constructor replaces it with a
-        /// new one-second timer, and the handlers always act on the latest one.
+        /// Each control has its own one-second timer, so the handlers act on that control's timer
+        /// only.
         /// </summary>
-        private static DispatcherTimer _timer;
+        private DispatcherTimer _timer;
 
         public CustomMessageBox()
         {
             InitializeComponent();
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
+            Unloaded += (s, e) => _timer.Stop();
         }
 
         private void Confirm_Click(object sender, RoutedEventArgs e)
@@ -181,8 +182,9 @@ namespace Instalator.View.Popups
             {
                 if (e.NewValue is int && (int)e.NewValue > 0)
                 {
-                    _timer.Tick += (s, args) => Timer_Tick(d, args);
-                    _timer.Start();
+                    var timer = ((CustomMessageBox)d)._timer;
+                    timer.Tick += (s, args) => Timer_Tick(d, args);
+                    timer.Start();
                 }
             }
 
@@ -209,7 +211,7 @@ namespace Instalator.View.Popups
                         var countDown = (int)x.GetValue(CountDownOKProperty);
                         if (countDown == 0)
                         {
-                            _timer.Stop();
+                            ((CustomMessageBox)x)._timer.Stop();
                             x.SetValue(ResultProperty, true);
                             window.DialogResult = true;
                             window.Close();

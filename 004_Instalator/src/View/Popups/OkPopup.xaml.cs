@@ -2,9 +2,10 @@
  * Shows a single-button notice: a caption with optional logo content, a message, and an optional
  * list of items bound to an ItemsControl, closed by one OK button. Result and the host Window's
  * DialogResult carry the outcome. Setting CountDownOK from zero to a positive number starts a
- * one-second DispatcherTimer held in a static field. Timer_Tick then lowers the count each second
- * until it reaches zero, at which point it confirms and closes the window. The click handlers stop
- * that timer before closing, so a pending countdown ends with the popup.
+ * one-second DispatcherTimer of this popup. Timer_Tick then lowers the count each second until it
+ * reaches zero, at which point it confirms and closes the window. The click handlers, and Unloaded
+ * when the window is closed any other way, stop that timer, so a pending countdown ends with the
+ * popup.
  */
 using System;
 using System.Windows;
@@ -115,16 +116,17 @@ namespace Instalator.View.Popups
         }
 
         /// <summary>
-        /// Shared by every OkPopup. The constructor replaces it, so the click handlers and the
-        /// countdown act on the most recently created timer.
+        /// Each popup has its own timer, so the click handlers and the countdown act on this popup's
+        /// timer only.
         /// </summary>
-        private static DispatcherTimer _timer;
+        private DispatcherTimer _timer;
 
         public OkPopup()
         {
             InitializeComponent();
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromSeconds(1);
+            Unloaded += (s, e) => _timer.Stop();
         }
 
         /// <summary>
@@ -180,8 +182,9 @@ namespace Instalator.View.Popups
             {
                 if (e.NewValue is int && (int)e.NewValue > 0)
                 {
-                    _timer.Tick += (s, args) => Timer_Tick(d, args);
-                    _timer.Start();
+                    var timer = ((OkPopup)d)._timer;
+                    timer.Tick += (s, args) => Timer_Tick(d, args);
+                    timer.Start();
                 }
             }
 
@@ -209,7 +212,7 @@ namespace Instalator.View.Popups
                         var countDown = (int)x.GetValue(CountDownOKProperty);
                         if (countDown == 0)
                         {
-                            _timer.Stop();
+                            ((OkPopup)x)._timer.Stop();
                             x.SetValue(ResultProperty, true);
                             window.DialogResult = true;
                             window.Close();

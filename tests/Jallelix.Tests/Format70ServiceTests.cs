@@ -83,18 +83,16 @@ namespace Jallelix.Tests
             {
                 server.Configuration.CanExportCompetitionProducts = true;
                 server.Configuration.CompetitionProductsFieldIdent = "Indeks_handlowy";
-                foreach (var valueList in new[] { false, true })
-                {
-                    if (valueList)
-                    {
-                        Directory.Delete(server.Configuration.ExportFolder, true);
-                        server.Configuration.MethodIdentProducts = MethodsIdentField.listaWartosci;
-                        server.Configuration.ValueIdentProducts = "'ACME'";
-                    }
-                    Export();
-                    var products = XDocument.Parse(server.ExportedFile("PRO")).Root.Element("products").Elements("product");
-                    Assert.Equal(valueList ? new[] { "501" } : new[] { "501", "502" }, products.Select(p => p.Element("product_id").Value));
-                }
+                Export();
+                var products = XDocument.Parse(server.ExportedFile("PRO")).Root.Element("products").Elements("product");
+                Assert.Equal(new[] { "501", "502" }, products.Select(p => p.Element("product_id").Value));
+
+                Directory.Delete(server.Configuration.ExportFolder, true);
+                server.Configuration.MethodIdentProducts = MethodsIdentField.listaWartosci;
+                server.Configuration.ValueIdentProducts = "'ACME'";
+                Export();
+                products = XDocument.Parse(server.ExportedFile("PRO")).Root.Element("products").Elements("product");
+                Assert.Equal(new[] { "501" }, products.Select(p => p.Element("product_id").Value));
             }
         }
 

@@ -70,7 +70,7 @@ namespace GalviNor
 			{
 				foreach (var e in ae.InnerExceptions)
 				{
-					JallelixLogger.Error($"Błąd podczas zatrzymywania usługi", e);
+					JallelixLogger.Error("Błąd podczas zatrzymywania usługi", e);
 				}
 			}
 			catch (Exception ex)
@@ -120,7 +120,7 @@ namespace GalviNor
 								_connector.Export();
 								JallelixConf.Configuration.LastExportDate = now;
 								JallelixConf.Configuration.SaveToFile();
-								JallelixLogger.Trace($"End automatic export");
+								JallelixLogger.Trace("End automatic export");
 							}
 							catch (Exception ex)
 							{

@@ -206,7 +206,7 @@ namespace Instalator
         private bool PreventDuplicateInstance()
         {
             string[] args = Environment.GetCommandLineArgs();
-            bool aIsNewInstance = false;
+            bool isNewInstance = false;
             if (args.Length > 0)
             {
                 // A restarted copy gets an argument such as "/restart1234"; removing "/restart"
@@ -242,8 +242,8 @@ namespace Instalator
                 }
             }
 
-            mutex = new System.Threading.Mutex(true, "{8f15b75b-275d-48ae-a3b9-372da1ab84cf}", out aIsNewInstance);
-            if (!aIsNewInstance)
+            mutex = new System.Threading.Mutex(true, "{8f15b75b-275d-48ae-a3b9-372da1ab84cf}", out isNewInstance);
+            if (!isNewInstance)
             {
                 try
                 {

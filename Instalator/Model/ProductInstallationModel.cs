@@ -66,7 +66,7 @@ namespace Instalator.Model
             }
         }
 
-        private System.Timers.Timer oneSecondTimer = new System.Timers.Timer(2000);
+        private System.Timers.Timer progressTimer = new System.Timers.Timer(2000);
         private Random random = new Random();
         public bool Restarted { get; set; }
 
@@ -91,11 +91,11 @@ namespace Instalator.Model
 
             _instanceName = FindAvailableInstanceName();
 
-            oneSecondTimer.Elapsed += OneSecondTimer_Elapsed;
-            oneSecondTimer.Start();
+            progressTimer.Elapsed += ProgressTimer_Elapsed;
+            progressTimer.Start();
         }
 
-        private void OneSecondTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void ProgressTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (Components.Count == 0 || _restartRequired)
             {
@@ -151,9 +151,9 @@ namespace Instalator.Model
 
         public void Install(List<ComponentVersionExtended> components)
         {
-            foreach (var x in components)
+            foreach (var component in components)
             {
-                _logger.Info("components "+x.ComponentVersion.VersionName);
+                _logger.Info("components "+component.ComponentVersion.VersionName);
             }
             Components = components;
 
@@ -414,11 +414,11 @@ namespace Instalator.Model
         {
             if (Components.Any(p => p.Component.Symbol == "SQL Server"))
             {
-                var x = _sqlCheckInstance.CheckSqlInstances("", new List<string>());
-                SqlServerInstalled = x.Any();
+                var instances = _sqlCheckInstance.CheckSqlInstances("", new List<string>());
+                SqlServerInstalled = instances.Any();
                 if (SqlServerInstalled ==true)
                 {
-                    var installedSqlInstance = x.Where(p => p.SqlInstance.InstanceName.ToLower().Contains(_instanceName.ToLower())).FirstOrDefault();
+                    var installedSqlInstance = instances.Where(p => p.SqlInstance.InstanceName.ToLower().Contains(_instanceName.ToLower())).FirstOrDefault();
                     if (installedSqlInstance!=null)
                     {
                         OnConfigurationPhase();

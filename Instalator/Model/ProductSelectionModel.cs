@@ -107,12 +107,12 @@ namespace Instalator.Model
 
             _configurationRepository.DownloadedConfiguration -= _configurationRepository_DownloadedConfiguration;
 
-            var c = ProgramConfiguration.Instance.ReadConfiguration();
-            AllowForceSqlInstallation = c.AllowForceSqlInstallation;
-            AllowDownloadAll = c.AllowDownloadAll && c.OnlyDownloadMode;
+            var configuration = ProgramConfiguration.Instance.ReadConfiguration();
+            AllowForceSqlInstallation = configuration.AllowForceSqlInstallation;
+            AllowDownloadAll = configuration.AllowDownloadAll && configuration.OnlyDownloadMode;
 
             LoadComplete?.Invoke(this, new EventArgs());
-            Mediator.NotifyColleagues("OnlyDownloadMode", c.OnlyDownloadMode);
+            Mediator.NotifyColleagues("OnlyDownloadMode", configuration.OnlyDownloadMode);
             _logger.Info("Załadowano zdalną konfigurację");
         }
 
@@ -154,12 +154,12 @@ namespace Instalator.Model
 
         private void CheckInstances()
         {
-            var cfgm = _configurationRepository.InstallerConfiguration.SqlRequirements.FirstOrDefault();
+            var sqlRequirement = _configurationRepository.InstallerConfiguration.SqlRequirements.FirstOrDefault();
 
-            if (cfgm != null)
+            if (sqlRequirement != null)
             {
-                var all = cfgm.Editions?.Split(',')?.ToList() ?? new List<string>();
-                var candidates = _sqlInstalledCheck.CheckSqlInstances(cfgm.MinVersion, all);
+                var editions = sqlRequirement.Editions?.Split(',')?.ToList() ?? new List<string>();
+                var candidates = _sqlInstalledCheck.CheckSqlInstances(sqlRequirement.MinVersion, editions);
 
                 if (candidates.Any())
                 {
@@ -173,7 +173,7 @@ namespace Instalator.Model
                     }
                     else
                     {
-                        var needUpdate = _sqlInstalledCheck.CheckSqlInstances(cfgm.MinVersion, all).Where(p => p.Status == CandidateStatus.SQL_Server_Version_Is_Too_Low || (p.Status != CandidateStatus.Match && p.Status != CandidateStatus.RemotelyNotAccessible));
+                        var needUpdate = _sqlInstalledCheck.CheckSqlInstances(sqlRequirement.MinVersion, editions).Where(p => p.Status == CandidateStatus.SQL_Server_Version_Is_Too_Low || (p.Status != CandidateStatus.Match && p.Status != CandidateStatus.RemotelyNotAccessible));
                         IncorrectInstances.AddRange(needUpdate);
                     }
                 }
@@ -187,7 +187,7 @@ namespace Instalator.Model
 
         private void FindSqlServerForInstallation()
         {
-            var cfgm = _configurationRepository.InstallerConfiguration.SqlRequirements.FirstOrDefault();
+            var sqlRequirement = _configurationRepository.InstallerConfiguration.SqlRequirements.FirstOrDefault();
             var sqlServers = AllComponents
                 ?.Where(p => p.Symbol == "SQL Server")
                 ?.FirstOrDefault()
@@ -196,11 +196,11 @@ namespace Instalator.Model
             var candidates = new List<ComponentVersion>();
             var windowsTypes = _configurationRepository.SelectAllWindowsTypes().ToList();
 
-            if (sqlServers != null && cfgm != null)
+            if (sqlServers != null && sqlRequirement != null)
             {
                 foreach (var sql in sqlServers)
                 {
-                    if (_componentCheck.IsInstallable(sql, windowsTypes) && ComponentVersionExtended.CompareVersions(sql.VersionNumber, cfgm.MinVersion) >= 0)
+                    if (_componentCheck.IsInstallable(sql, windowsTypes) && ComponentVersionExtended.CompareVersions(sql.VersionNumber, sqlRequirement.MinVersion) >= 0)
                     {
                         candidates.Add(sql);
                     }
@@ -223,25 +223,25 @@ namespace Instalator.Model
                 return;
             }
 
-            var targetMs = AllComponents?
+            var demoVersion = AllComponents?
                 .Where(p => p.Symbol == "RALSAVEL DEMO")?
                 .FirstOrDefault()?
                 .ComponentVersion?
                 .OrderByDescending(p => p.VersionNumber, Comparer<string>.Create(ComponentVersionExtended.CompareVersions))?
                 .FirstOrDefault();
-            if (targetMs == null)
+            if (demoVersion == null)
             {
                 return;
             }
 
-            var details = _componentCheck.CheckInstalled(targetMs);
+            var details = _componentCheck.CheckInstalled(demoVersion);
             if (details.Any())
             {
-                _logger.Info($"Znaleziono program {targetMs.Symbol} - {details.FirstOrDefault().Version}");
+                _logger.Info($"Znaleziono program {demoVersion.Symbol} - {details.FirstOrDefault().Version}");
             }
 
-            var component = targetMs.ConvertToComponent( AllComponents);
-            RalsavelDemo = new ComponentVersionExtended(component, targetMs, details, false);
+            var component = demoVersion.ConvertToComponent( AllComponents);
+            RalsavelDemo = new ComponentVersionExtended(component, demoVersion, details, false);
         }
 
         /// <summary>
@@ -312,13 +312,13 @@ namespace Instalator.Model
         public IEnumerable<ComponentVersionExtended> FindUnsupportedModules()
         {
             var build = OSHelper.GetWindowsBuild();
-            var b = int.TryParse(build, out var buildNumber);
-            var windowsRequirementId = _configurationRepository.SelectAllWindowsTypes()
+            var isBuildNumber = int.TryParse(build, out var buildNumber);
+            var windowsType = _configurationRepository.SelectAllWindowsTypes()
                 .FirstOrDefault(x => string.Equals(x.WindowsTypeBuild, build, StringComparison.CurrentCultureIgnoreCase));
 
-            if (b && windowsRequirementId != null)
+            if (isBuildNumber && windowsType != null)
             {
-                var result = OwnComponents.Where(p => p.ComponentVersion.Requirement.DesktopOSMin > windowsRequirementId.Id).ToList();
+                var result = OwnComponents.Where(p => p.ComponentVersion.Requirement.DesktopOSMin > windowsType.Id).ToList();
                 if (SqlServer == null)
                 {
                     var newComponent = new ComponentVersionExtended(new Component(), new ComponentVersion { VersionName = "Microsoft SQL Server Express", Installation = new InstalatorCore.Instal.Installation { LocalSize = 1 } }, new List<ProductDetails>(), false);
@@ -327,10 +327,10 @@ namespace Instalator.Model
 
                 if (RalsavelDemo == null)
                 {
-                    var c = AllComponents.FirstOrDefault(p => p.Symbol == "RALSAVEL DEMO");
-                    if (c != null)
+                    var demo = AllComponents.FirstOrDefault(p => p.Symbol == "RALSAVEL DEMO");
+                    if (demo != null)
                     {
-                        var extend = new ComponentVersionExtended(c, c.ComponentVersion.FirstOrDefault(), new List<ProductDetails>(), false);
+                        var extend = new ComponentVersionExtended(demo, demo.ComponentVersion.FirstOrDefault(), new List<ProductDetails>(), false);
                         result.Add(extend);
                     }
                 }
@@ -364,9 +364,9 @@ namespace Instalator.Model
         private void SelfUpdate_FileSubstituted(object sender, EventArgs e)
         {
             var path = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-            var proc = System.Diagnostics.Process.GetCurrentProcess().Id;
+            var processId = System.Diagnostics.Process.GetCurrentProcess().Id;
 
-            System.Diagnostics.Process.Start(path, "/restart" + proc);
+            System.Diagnostics.Process.Start(path, "/restart" + processId);
             Application.Current.Shutdown();
         }
 

@@ -58,13 +58,13 @@ namespace Instalator.SilentMode
             {
                 bool success;
 
-                success = System.Enum.TryParse(match.Groups[1].Value, true, out CommandType ct);
+                success = System.Enum.TryParse(match.Groups[1].Value, true, out CommandType commandType);
 
                 var programNames = match.Groups[2].Value.Split(new string[] { ",", }, System.StringSplitOptions.RemoveEmptyEntries);
 
                 if (success && programNames.Length > 0)
                 {
-                    return new ParseResult(true, ct, programNames.ToList());
+                    return new ParseResult(true, commandType, programNames.ToList());
                 }
             }
 

@@ -464,10 +464,10 @@ namespace Instalator.ViewModel
         {
             // The component's Description is passed to Process.Start as a path or address. A null
             // or empty value does nothing.
-            if (item is ComponentVersionExtended m)
+            if (item is ComponentVersionExtended component)
             {
-                if (!string.IsNullOrEmpty(m.Component.Description))
-                    Process.Start(m.Component.Description);
+                if (!string.IsNullOrEmpty(component.Component.Description))
+                    Process.Start(component.Component.Description);
             }
         }
 
@@ -478,15 +478,15 @@ namespace Instalator.ViewModel
             // SQL server and demo and leaves the model's selection unchanged.
             if (item is IList items)
             {
-                var ccvs = items.OfType<ComponentVersionExtended>();
-                if (ccvs is object)
+                var components = items.OfType<ComponentVersionExtended>();
+                if (components is object)
                 {
-                    var cm = ccvs.ToList();
+                    var selection = components.ToList();
                     // UpdateSelection must run before NextButtonSetEnabled, which reads
                     // _model.SelectedComponents rather than the list passed here.
-                    UpdateSelection(cm);
-                    EnableSQL(ccvs.ToList(), _model.OwnComponents);
-                    EnableDemo(ccvs.ToList(), _model.OwnComponents);
+                    UpdateSelection(selection);
+                    EnableSQL(components.ToList(), _model.OwnComponents);
+                    EnableDemo(components.ToList(), _model.OwnComponents);
                     NextButtonSetEnabled();
                     return;
                 }
@@ -698,9 +698,9 @@ namespace Instalator.ViewModel
                 AllowSelectDemo = demoSelect;
             }
 
-            if (Application.Current.Properties["ProductSelection_installSqlServerManualOverride"] is bool sqlover)
+            if (Application.Current.Properties["ProductSelection_installSqlServerManualOverride"] is bool manualOverride)
             {
-                installSqlServerManualOverride = sqlover;
+                installSqlServerManualOverride = manualOverride;
             }
 
             // The popup is shown after every completed load, whether or not any state was

@@ -11,16 +11,12 @@ using System.ComponentModel;
 using System.Windows.Input;
 using System.Windows.Interop;
 using InstalatorCore.Commons;
-using Instalator.Commons.Components;
 using InstalatorCore.Windows;
 using InstalatorCore.Configuration;
-using Instalator.ViewModel.ViewModelBase;
 using InstalatorCore.Catalogue.Abstract;
 using System.Linq.Expressions;
 using Instalator.ViewModel;
 using Instalator.Commons;
-using Instalator.Commons.Messages;
-using Instalator.Enums;
 using NLog;
 
 namespace Instalator.View

@@ -5,7 +5,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Instalator.ViewModel;
-using Instalator.ViewModel.ViewModelPages;
 
 namespace Instalator.View
 {

@@ -171,8 +171,8 @@ namespace Instalator.Model
             var remainingLicenses = ItemsToDownload
                 .Where(p =>
                 {
-                    var tempLicenses = p.ComponentVersion.License;
-                    return tempLicenses != null && tempLicenses.All(s => !String.IsNullOrEmpty(s.UrlPath) && !String.IsNullOrEmpty(s.LocalPath));
+                    var licenses = p.ComponentVersion.License;
+                    return licenses != null && licenses.All(s => !String.IsNullOrEmpty(s.UrlPath) && !String.IsNullOrEmpty(s.LocalPath));
                 })
                 .SelectMany(p => p.ComponentVersion.License)
                 .Select(p => new ItemInformation
@@ -396,8 +396,7 @@ namespace Instalator.Model
             if (_currentComponent == null)
                 return;
 
-            var newPath = _currentComponent.LocalPath;
-            if (FileHelper.MoveRenameFile(_currentComponent.LocalPath + "tmp", newPath))
+            if (FileHelper.MoveRenameFile(_currentComponent.LocalPath + "tmp", _currentComponent.LocalPath))
             {
                 FileHelper.SetFileCreatedTime(_currentComponent.LocalPath, DateTime.Now);
                 _logger.Info("Pobrano " + (_currentComponent.Component?.ComponentVersion?.Symbol ?? _currentComponent.UrlPath));
@@ -414,7 +413,7 @@ namespace Instalator.Model
 
             if (toDownload > 0)
             {
-                var progress = ((double)downloaded / (double)toDownload) * 100;
+                var progress = ((double)downloaded / toDownload) * 100;
                 TotalProgress = (int)progress;
             }
             else

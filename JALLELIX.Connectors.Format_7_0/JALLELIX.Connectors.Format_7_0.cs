@@ -3,9 +3,6 @@ using System;
 using System.Collections.Generic;
 #endregion
 
-#region System.IO
-#endregion
-
 #region JALLELIX
 using JALLELIX.Common.Types;
 using JALLELIX.Connectors.Format_7_0.FileStruct;
@@ -25,7 +22,7 @@ namespace JALLELIX.Connectors.Format_7_0
         {
             get
             {
-                ConnectorFeatures features = new ConnectorFeatures
+                return new ConnectorFeatures
                 {
                     ExportFeatures = new ExportFeatures
                     {
@@ -44,7 +41,6 @@ namespace JALLELIX.Connectors.Format_7_0
                         IsImportMobileOrderService = false,
                     }
                 };
-                return features;
             }
         }
 

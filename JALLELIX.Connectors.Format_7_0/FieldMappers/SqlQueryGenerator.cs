@@ -137,17 +137,17 @@ namespace JALLELIX.Connectors.Format_7_0.FieldMappers
         {
             var dbDateFrom = _exportSettings.DateFrom.ToString("yyyyMMdd");
             var dbDateTo = _exportSettings.DateTo.ToString("yyyyMMdd");
-            var comp = EscapeSqlLiteral(Configuration.CompanyName);
-            var eal = Configuration.MethodIdentProducts == MethodsIdentField.rówsię ? "=" : "like";
+            var companyName = EscapeSqlLiteral(Configuration.CompanyName);
+            var comparisonOperator = Configuration.MethodIdentProducts == MethodsIdentField.rówsię ? "=" : "like";
             var storePrefix = WarehouseSelectionResolver.BuildStoreSqlPrefix("m.symbol");
             var condition = Configuration.MethodIdentProducts == MethodsIdentField.listaWartosci
                 ? ProductFieldIdent + " in(" + Configuration.ValueIdentProducts + ")"
                 : Configuration.CanExportCompetitionProducts
-                    ? "(" + ProductFieldIdent + " " + eal + " '" + EscapeSqlLiteral(Configuration.ValueIdentProducts) +
+                    ? "(" + ProductFieldIdent + " " + comparisonOperator + " '" + EscapeSqlLiteral(Configuration.ValueIdentProducts) +
                         "' or isnull(" + CompetitionProductsFieldIdent + ",'')<>'')"
-                    : ProductFieldIdent + " " + eal + " '" + EscapeSqlLiteral(Configuration.ValueIdentProducts) + "'";
+                    : ProductFieldIdent + " " + comparisonOperator + " '" + EscapeSqlLiteral(Configuration.ValueIdentProducts) + "'";
             var dbQueryWhere = storePrefix +
-                "f.nazwa='" + comp + "' and dh.DataWystawienia>='" + dbDateFrom + "' " +
+                "f.nazwa='" + companyName + "' and dh.DataWystawienia>='" + dbDateFrom + "' " +
                 "and dh.DataWystawienia<='" + dbDateTo + "' and " +
                 condition;
             var sqlQuery = new XmlQueryReader(Configuration.ConnectorVersion)

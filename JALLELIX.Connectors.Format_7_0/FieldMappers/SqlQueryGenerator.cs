@@ -90,16 +90,16 @@ namespace JALLELIX.Connectors.Format_7_0.FieldMappers
             {
                 foreach (var item in _exportedData["SAL"])
                 {
-                    var sals = item as SAL_MESSAGE;
-                    if (sals == null) continue;
+                    var salMessage = item as SAL_MESSAGE;
+                    if (salMessage == null) continue;
 
-                    foreach (var d in sals.documents)
+                    foreach (var document in salMessage.documents)
                     {
-                        if (d == null) continue;
-                        if (string.IsNullOrWhiteSpace(d.customer_id)) continue;
+                        if (document == null) continue;
+                        if (string.IsNullOrWhiteSpace(document.customer_id)) continue;
 
                         long customerId;
-                        if (!long.TryParse(d.customer_id.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out customerId)) continue;
+                        if (!long.TryParse(document.customer_id.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out customerId)) continue;
 
                         customersIdent += "," + customerId.ToString(CultureInfo.InvariantCulture);
                     }

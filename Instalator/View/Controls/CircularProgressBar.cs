@@ -41,20 +41,20 @@ namespace Instalator.View.Controls
                 double angle1 = 90;
                 double angle2 = 90 - (Value / 100) * 360 + 0.1;
 
-                double zero = Math.Max(0, RenderSize.Width - StrokeThickness);
-                double one = Math.Max(0, RenderSize.Height - StrokeThickness);
+                double arcWidth = Math.Max(0, RenderSize.Width - StrokeThickness);
+                double arcHeight = Math.Max(0, RenderSize.Height - StrokeThickness);
 
-                double oneX = (zero / 2) * Math.Cos(angle1 * Math.PI / 180);
-                double oneY = (one / 2) * Math.Sin(angle1 * Math.PI / 180);
+                double oneX = (arcWidth / 2) * Math.Cos(angle1 * Math.PI / 180);
+                double oneY = (arcHeight / 2) * Math.Sin(angle1 * Math.PI / 180);
 
-                double twoX = (zero / 2) * Math.Cos(angle2 * Math.PI / 180);
-                double twoY = (one / 2) * Math.Sin(angle2 * Math.PI / 180);
+                double twoX = (arcWidth / 2) * Math.Cos(angle2 * Math.PI / 180);
+                double twoY = (arcHeight / 2) * Math.Sin(angle2 * Math.PI / 180);
 
                 StreamGeometry geometry = new StreamGeometry();
                 using (StreamGeometryContext ctx = geometry.Open())
                 {
                     ctx.BeginFigure(new Point((RenderSize.Width / 2) + oneX, (RenderSize.Height / 2) - oneY), true, false);
-                    ctx.ArcTo(new Point((RenderSize.Width / 2) + twoX, (RenderSize.Height / 2) - twoY), new Size(zero / 2, one / 2), 0, angle1 - angle2 > 180, SweepDirection.Clockwise, true, false);
+                    ctx.ArcTo(new Point((RenderSize.Width / 2) + twoX, (RenderSize.Height / 2) - twoY), new Size(arcWidth / 2, arcHeight / 2), 0, angle1 - angle2 > 180, SweepDirection.Clockwise, true, false);
                 }
 
                 return geometry;

@@ -18,11 +18,11 @@ namespace Instalator.View.Converters
 
         private static object ConvertSize(object parameter, long number)
         {
-            string convert = parameter as string;
+            string unitPrefix = parameter as string;
 
-            if (convert is not null)
+            if (unitPrefix is not null)
             {
-                switch (convert)
+                switch (unitPrefix)
                 {
                     case "K":
                         {

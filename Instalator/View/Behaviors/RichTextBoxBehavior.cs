@@ -75,7 +75,7 @@ namespace Instalator.View.Behaviors
 			}
 		}
 
-		private static void CreateDocument(RichTextBox documentViewer, string variant, IEnumerable licenses)
+		private static void CreateDocument(RichTextBox richTextBox, string variant, IEnumerable licenses)
 		{
 			var list = licenses.OfType<License>();
 
@@ -93,17 +93,17 @@ namespace Instalator.View.Behaviors
 				{
 					if (fi.Exists)
 					{
-						LoadDocument(documentViewer, documentPath);
+						LoadDocument(richTextBox, documentPath);
 
 						for (int i = 0; i < 5; i++)
 						{
-							if (documentViewer.Dispatcher.Invoke(() => documentViewer.Visibility) == Visibility.Visible)
+							if (richTextBox.Dispatcher.Invoke(() => richTextBox.Visibility) == Visibility.Visible)
 							{
 								break;
 							}
 
 							Thread.Sleep(1000);
-							LoadDocument(documentViewer, documentPath);
+							LoadDocument(richTextBox, documentPath);
 						}
 					}
 				});
@@ -114,7 +114,7 @@ namespace Instalator.View.Behaviors
 			}
 		}
 
-		private static void LoadDocument(RichTextBox documentViewer, string documentPath)
+		private static void LoadDocument(RichTextBox richTextBox, string documentPath)
 		{
 			Application.Current.Dispatcher.Invoke(() =>
 				{
@@ -122,11 +122,11 @@ namespace Instalator.View.Behaviors
 					{
 						using (FileStream fStream = File.Open(documentPath, FileMode.Open, FileAccess.Read))
 						{
-							TextRange textRange = new TextRange(documentViewer.Document.ContentStart,
-								documentViewer.Document.ContentEnd);
+							TextRange textRange = new TextRange(richTextBox.Document.ContentStart,
+								richTextBox.Document.ContentEnd);
 
 							textRange.Load(fStream, DataFormats.Rtf);
-							documentViewer.Visibility = Visibility.Visible;
+							richTextBox.Visibility = Visibility.Visible;
 						}
 					}
 					catch (Exception e)

@@ -152,7 +152,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
                     string signatureName = sqlReader["SygnaturaDokumentu"].ToString();
 
-                    var rPS_POZ = new RPS_POZ {
+                    var rpsPoz = new RPS_POZ {
                         NR_POZ = int.Parse(sqlReader["IdPozycji"].ToString()),
                        NR_ZAM = sqlReader["NumerZamowieniaKlienta"].ToString(),
                        ID_ASO = sqlReader["IdArtykulu"].ToString(),
@@ -162,14 +162,14 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                     bool useResolver = HasColumn(sqlReader, "CzyMapowany")
                         && sqlReader["CzyMapowany"]?.ToString() == "1";
 
-                    rPS_POZ.ID_PROD = ProducerResolver.ResolveProducer(
+                    rpsPoz.ID_PROD = ProducerResolver.ResolveProducer(
                         sqlReader["Producent"].ToString(),
                         sqlReader["NazwaKategorii"].ToString(), false, useResolver);
-                    rPS_POZ.CENA_NETTO = decimal.Parse(sqlReader["CenaNettoPoRabacie"].ToString());
-                    rPS_POZ.CENA_NETTO_B = decimal.Parse(sqlReader["CenaNettoBezRabatu"].ToString());
-                    rPS_POZ.WART_NETTO = decimal.Parse(sqlReader["WartoscNettoPozycji"].ToString());
-                    rPS_POZ.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
-                    rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                    rpsPoz.CENA_NETTO = decimal.Parse(sqlReader["CenaNettoPoRabacie"].ToString());
+                    rpsPoz.CENA_NETTO_B = decimal.Parse(sqlReader["CenaNettoBezRabatu"].ToString());
+                    rpsPoz.WART_NETTO = decimal.Parse(sqlReader["WartoscNettoPozycji"].ToString());
+                    rpsPoz.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
+                    rpsPoz.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
 
 
 
@@ -178,15 +178,15 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                     {
                         if (signatureName == "FVk" || signatureName == "PRk")
                         {
-                            rPS_POZ.NR_POZ = int.Parse(sqlReader["IdPozycjiOryginalnej"].ToString());
-                            rPS_POZ.ILOSC_BYLO = decimal.Parse(sqlReader["IloscBylo"].ToString());
-                            rPS_POZ.WART_NETTO_BYLO = decimal.Parse(sqlReader["WartoscNettoPozycjiBylo"].ToString());
-                            rPS_POZ.WARTOSC_VAT_BYLO = decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
+                            rpsPoz.NR_POZ = int.Parse(sqlReader["IdPozycjiOryginalnej"].ToString());
+                            rpsPoz.ILOSC_BYLO = decimal.Parse(sqlReader["IloscBylo"].ToString());
+                            rpsPoz.WART_NETTO_BYLO = decimal.Parse(sqlReader["WartoscNettoPozycjiBylo"].ToString());
+                            rpsPoz.WARTOSC_VAT_BYLO = decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
                         }
                     }
 
                     bool fitPriceException = false;
-                    string idProducenta = rPS_POZ.ID_PROD ?? string.Empty;
+                    string idProducenta = rpsPoz.ID_PROD ?? string.Empty;
                     string sprWyjatkuProducentow = idProducenta.ToUpper().Replace(" ", "");
                     string[] sprWyjatkuProducentowTab = SprWyjatkuProducentow();
                     foreach (string nazwa in sprWyjatkuProducentowTab)
@@ -203,42 +203,42 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         switch (Configuration.PriceRange2.ToString())
                         {
                             case "Bez cen":
-                                rPS_POZ.CENA_NETTO = 0;
-                                rPS_POZ.WART_NETTO = 0;
-                                rPS_POZ.WARTOSC_VAT = 0;
-                                rPS_POZ.CENA_ZAKUPU = 0;
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO = 0;
+                                rpsPoz.WART_NETTO = 0;
+                                rpsPoz.WARTOSC_VAT = 0;
+                                rpsPoz.CENA_ZAKUPU = 0;
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO= 0;
-                                    rPS_POZ.WARTOSC_VAT_BYLO= 0;
+                                    rpsPoz.WART_NETTO_BYLO= 0;
+                                    rpsPoz.WARTOSC_VAT_BYLO= 0;
                                 }
 
                                 break;
                             case "Ceny zakupu":
-                                rPS_POZ.CENA_NETTO = 0;
-                                rPS_POZ.WART_NETTO = 0;
-                                rPS_POZ.WARTOSC_VAT = 0;
-                                rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.CENA_NETTO = 0;
+                                rpsPoz.WART_NETTO = 0;
+                                rpsPoz.WARTOSC_VAT = 0;
+                                rpsPoz.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
 
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO= 0;
-                                    rPS_POZ.WARTOSC_VAT_BYLO = 0;
+                                    rpsPoz.WART_NETTO_BYLO= 0;
+                                    rpsPoz.WARTOSC_VAT_BYLO = 0;
                                 }
 
                                 break;
                             case "Ceny zakupu w cenie sprzedaży":
-                                rPS_POZ.CENA_NETTO = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WART_NETTO = decimal.Parse(sqlReader["Ilosc"].ToString()) * decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
-                                rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.WART_NETTO = decimal.Parse(sqlReader["Ilosc"].ToString()) * decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
+                                rpsPoz.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO= rPS_POZ.CENA_NETTO * rPS_POZ.ILOSC_BYLO ;
-                                    rPS_POZ.WARTOSC_VAT_BYLO= decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
+                                    rpsPoz.WART_NETTO_BYLO= rpsPoz.CENA_NETTO * rpsPoz.ILOSC_BYLO ;
+                                    rpsPoz.WARTOSC_VAT_BYLO= decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
                                 }
                                 break;
                         }
@@ -248,53 +248,53 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         switch (Configuration.PriceRange.ToString())
                         {
                             case "Bez cen":
-                                rPS_POZ.CENA_NETTO = 0;
-                                rPS_POZ.WART_NETTO = 0;
-                                rPS_POZ.WARTOSC_VAT = 0;
-                                rPS_POZ.CENA_ZAKUPU = 0;
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO = 0;
+                                rpsPoz.WART_NETTO = 0;
+                                rpsPoz.WARTOSC_VAT = 0;
+                                rpsPoz.CENA_ZAKUPU = 0;
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO= 0;
-                                    rPS_POZ.WARTOSC_VAT_BYLO= 0;
+                                    rpsPoz.WART_NETTO_BYLO= 0;
+                                    rpsPoz.WARTOSC_VAT_BYLO= 0;
                                 }
                                 break;
                             case "Ceny zakupu":
-                                rPS_POZ.CENA_NETTO = 0;
-                                rPS_POZ.WART_NETTO = 0;
-                                rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WARTOSC_VAT = 0;
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO = 0;
+                                rpsPoz.WART_NETTO = 0;
+                                rpsPoz.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.WARTOSC_VAT = 0;
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO= 0;
-                                    rPS_POZ.WARTOSC_VAT_BYLO= 0;
+                                    rpsPoz.WART_NETTO_BYLO= 0;
+                                    rpsPoz.WARTOSC_VAT_BYLO= 0;
                                 }
                                 break;
                             case "Ceny zakupu w cenie sprzedaży":
-                                rPS_POZ.CENA_NETTO = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WART_NETTO = decimal.Parse(sqlReader["Ilosc"].ToString()) * decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
-                                rPS_POZ.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
-                                rPS_POZ.CENA_NETTO_B = 0;
+                                rpsPoz.CENA_NETTO = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.WART_NETTO = decimal.Parse(sqlReader["Ilosc"].ToString()) * decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.WARTOSC_VAT = decimal.Parse(sqlReader["WartoscVATPozycji"].ToString());
+                                rpsPoz.CENA_ZAKUPU = decimal.Parse(sqlReader["CenaZakupuNetto"].ToString());
+                                rpsPoz.CENA_NETTO_B = 0;
                                 if (stornoOrCorrection == 1)
                                 {
-                                    rPS_POZ.WART_NETTO_BYLO = rPS_POZ.CENA_NETTO * rPS_POZ.ILOSC_BYLO;
-                                    rPS_POZ.WARTOSC_VAT_BYLO = decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
+                                    rpsPoz.WART_NETTO_BYLO = rpsPoz.CENA_NETTO * rpsPoz.ILOSC_BYLO;
+                                    rpsPoz.WARTOSC_VAT_BYLO = decimal.Parse(sqlReader["WartoscVATPozycjiBylo"].ToString());
                                 }
                                 break;
 
                         }
                     }
 
-                    rPS_POZ.POLE_1 =sqlReader["KodPracownika"].ToString();
-                    rPS_POZ.POLE_2 = sqlReader["NazwaPromocji"].ToString();
+                    rpsPoz.POLE_1 =sqlReader["KodPracownika"].ToString();
+                    rpsPoz.POLE_2 = sqlReader["NazwaPromocji"].ToString();
 
                     il_Poz++;
        
-                    il_Szt += rPS_POZ.ILOSC - rPS_POZ.ILOSC_BYLO;
+                    il_Szt += rpsPoz.ILOSC - rpsPoz.ILOSC_BYLO;
 
-                    rps.Items.Add(rPS_POZ);
+                    rps.Items.Add(rpsPoz);
 
                 }
 

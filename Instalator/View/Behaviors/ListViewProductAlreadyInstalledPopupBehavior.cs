@@ -145,11 +145,11 @@ namespace Instalator.View.Behaviors
                                 }
                                 else if (listView.IsVisible)
                                 {
-                                    IEnumerable<InstalatorCore.Components.DatabaseEntities.Message> component = addedComponents.Where(p => p.ComponentVersion.Message != null).SelectMany(p => p.ComponentVersion.Message);
+                                    IEnumerable<InstalatorCore.Components.DatabaseEntities.Message> messages = addedComponents.Where(p => p.ComponentVersion.Message != null).SelectMany(p => p.ComponentVersion.Message);
 
-                                    if (component != null)
+                                    if (messages != null)
                                     {
-                                        InstalatorCore.Components.DatabaseEntities.Message defaultInfoMessage = component.FirstOrDefault(p => p.MessageKey == 0);
+                                        InstalatorCore.Components.DatabaseEntities.Message defaultInfoMessage = messages.FirstOrDefault(p => p.MessageKey == 0);
 
                                         if (defaultInfoMessage != null)
                                         {
@@ -177,7 +177,6 @@ namespace Instalator.View.Behaviors
         {
             if (sender is DependencyObject depObj)
             {
-                string message = msg;
                 string caption = "Pytanie";
                 object messageType = depObj.GetValue(MessageTypeProperty);
                 Window mainWindow = Window.GetWindow(depObj);
@@ -186,7 +185,7 @@ namespace Instalator.View.Behaviors
                 {
                     Content = new CustomMessageBox
                     {
-                        Message = message,
+                        Message = msg,
                         Caption = caption,
                         MessageType = messageType,
                         OKButtonText = "Tak",

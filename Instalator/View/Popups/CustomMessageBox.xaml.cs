@@ -197,8 +197,8 @@ namespace Instalator.View.Popups
         /// </summary>
         private static void Timer_Tick(object sender, EventArgs e)
         {
-            var x = sender as DependencyObject;
-            if (x != null)
+            var messageBox = sender as DependencyObject;
+            if (messageBox != null)
             {
                 // The countdown only advances while the control is the direct content of a Window.
                 // Otherwise ticks change nothing and the timer keeps running.
@@ -208,17 +208,17 @@ namespace Instalator.View.Popups
                     var window = control.Parent as Window;
                     if (window != null)
                     {
-                        var countDown = (int)x.GetValue(CountDownOKProperty);
+                        var countDown = (int)messageBox.GetValue(CountDownOKProperty);
                         if (countDown == 0)
                         {
-                            ((CustomMessageBox)x)._timer.Stop();
-                            x.SetValue(ResultProperty, true);
+                            ((CustomMessageBox)messageBox)._timer.Stop();
+                            messageBox.SetValue(ResultProperty, true);
                             window.DialogResult = true;
                             window.Close();
                         }
                         else
                         {
-                            x.SetValue(CountDownOKProperty, --countDown);
+                            messageBox.SetValue(CountDownOKProperty, --countDown);
                         }
                     }
                 }

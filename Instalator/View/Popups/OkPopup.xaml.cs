@@ -198,8 +198,8 @@ namespace Instalator.View.Popups
         /// </summary>
         private static void Timer_Tick(object sender, EventArgs e)
         {
-            var x = sender as DependencyObject;
-            if (x != null)
+            var popup = sender as DependencyObject;
+            if (popup != null)
             {
                 var control = sender as UserControl;
                 if (control != null)
@@ -209,17 +209,17 @@ namespace Instalator.View.Popups
                     var window = control.Parent as Window;
                     if (window != null)
                     {
-                        var countDown = (int)x.GetValue(CountDownOKProperty);
+                        var countDown = (int)popup.GetValue(CountDownOKProperty);
                         if (countDown == 0)
                         {
-                            ((OkPopup)x)._timer.Stop();
-                            x.SetValue(ResultProperty, true);
+                            ((OkPopup)popup)._timer.Stop();
+                            popup.SetValue(ResultProperty, true);
                             window.DialogResult = true;
                             window.Close();
                         }
                         else
                         {
-                            x.SetValue(CountDownOKProperty, --countDown);
+                            popup.SetValue(CountDownOKProperty, --countDown);
                         }
                     }
                 }

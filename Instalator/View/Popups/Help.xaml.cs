@@ -15,8 +15,8 @@ namespace Instalator.View.Popups
             InitializeComponent();
 
             Assembly assembly = Assembly.GetExecutingAssembly();
-            var fvi = assembly.GetName();
-            var version = fvi.Version.ToString();
+            var assemblyName = assembly.GetName();
+            var version = assemblyName.Version.ToString();
             var baseTitle = "Instalator RALSAVEL ERP";
 
             Title = string.Format("{0} {1}", baseTitle, version);

@@ -193,7 +193,7 @@ namespace Instalator.View.Behaviors
                 var caption = d.GetValue(ConfirmationCaptionProperty) as string;
                 var logo = d.GetValue(ConfirmationLogoProperty);
                 var countDownOK = (int)d.GetValue(CountDownOKProperty);
-                var commandWithConfirmationProperty = d.GetValue(CommandWithConfirmationPropertyProperty);
+                var commandParameter = d.GetValue(CommandWithConfirmationPropertyProperty);
                 var messageType = d.GetValue(MessageTypeProperty);
                 var itemsCollection = d.GetValue(ItemsProperty);
                 var okButtonText = d.GetValue(OKButtonTextProperty) as string;
@@ -226,9 +226,9 @@ namespace Instalator.View.Behaviors
                 {
                     if (d.GetValue(CommandWithConfirmationProperty) is ICommand command)
                     {
-                        if (commandWithConfirmationProperty != null)
+                        if (commandParameter != null)
                         {
-                            command.Execute(commandWithConfirmationProperty);
+                            command.Execute(commandParameter);
                         }
                         else
                         {

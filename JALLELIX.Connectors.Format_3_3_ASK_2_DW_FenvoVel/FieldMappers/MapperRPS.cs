@@ -187,11 +187,11 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
                     bool fitPriceException = false;
                     string idProducenta = rpsPoz.ID_PROD ?? string.Empty;
-                    string sprWyjatkuProducentow = idProducenta.ToUpper().Replace(" ", "");
+                    string normalizedIdProducenta = idProducenta.ToUpper().Replace(" ", "");
                     string[] sprWyjatkuProducentowTab = SprWyjatkuProducentow();
                     foreach (string nazwa in sprWyjatkuProducentowTab)
                     {
-                        if (nazwa == sprWyjatkuProducentow)
+                        if (nazwa == normalizedIdProducenta)
                         {
                             fitPriceException = true;
                             break;

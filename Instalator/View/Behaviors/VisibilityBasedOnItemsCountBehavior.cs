@@ -33,9 +33,7 @@ namespace Instalator.View.Behaviors
         {
             if (d is FrameworkElement frameworkElement)
             {
-                var count = e.NewValue;
-
-                if (count is int countValue)
+                if (e.NewValue is int countValue)
                 {
                     frameworkElement.Visibility = countValue > 1 ? Visibility.Visible : Visibility.Collapsed;
                 }

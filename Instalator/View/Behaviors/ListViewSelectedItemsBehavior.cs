@@ -30,9 +30,9 @@ namespace Instalator.View.Behaviors
                     if (d is ListView listView)
                     {
                         listView.SelectedItems.Clear();
-                        foreach (var x in list)
+                        foreach (var item in list)
                         {
-                            listView.SelectedItems.Add(x);
+                            listView.SelectedItems.Add(item);
                         }
 
                         newValue.CollectionChanged += (sender, args) =>

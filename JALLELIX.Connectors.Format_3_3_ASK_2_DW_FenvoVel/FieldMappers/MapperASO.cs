@@ -160,9 +160,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
         public String[] SprWyjatkuProducentow()
         {
-            String[] temp = Configuration.ExceptionManufacturer.ToUpper().ToString().Replace(" ", "").Split((new String[] { "," }), StringSplitOptions.RemoveEmptyEntries);
-
-            return temp;
+            return Configuration.ExceptionManufacturer.ToUpper().Replace(" ", "").Split((new String[] { "," }), StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
 

@@ -337,7 +337,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
         }
         public string[] SprWyjatkuProducentow()
         {
-            string exManufacturer = Configuration.ExceptionManufacturer.ToUpper().ToString().Replace(" ", "");
+            string exManufacturer = Configuration.ExceptionManufacturer.ToUpper().Replace(" ", "");
             string[] strSeparators = new string[] { "," };
             return exManufacturer.Split(strSeparators, StringSplitOptions.RemoveEmptyEntries);
         }

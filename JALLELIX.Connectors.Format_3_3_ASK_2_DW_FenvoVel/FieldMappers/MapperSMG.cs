@@ -40,7 +40,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                             sqlReader["Producent"].ToString(),
                             sqlReader["NazwaKategorii"].ToString(), false, useResolver);
 
-                    var SMGlist = new SMG
+                    var smg = new SMG
                     {
                         ID_MAG = StoreSymbolResolver.ResolveExportStoreSymbol(sqlReader["SymbolMagazynu"].ToString()),
                         ID_ASO = sqlReader["IdArtykulu"].ToString(),
@@ -62,9 +62,9 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         decimal.Parse(sqlReader["CenaZakupuNetto"].ToString())
                     );
 
-                    SMGlist.WART_NETTO = decimal.Parse(sqlReader["Stan"].ToString()) * resolvedValue;
+                    smg.WART_NETTO = decimal.Parse(sqlReader["Stan"].ToString()) * resolvedValue;
 
-                    exportData.Add(SMGlist);
+                    exportData.Add(smg);
 
 
                 }

@@ -101,10 +101,10 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         rpkPoz.ID_WALUTA = sqlReader["Waluta"].ToString() == string.Empty ? "PLN" : sqlReader["Waluta"].ToString();
                         rpkPoz.ILOSC = decimal.Parse(sqlReader["Ilosc"].ToString());
                         rpkPoz.WART_NETTO = decimal.Parse(sqlReader["WartoscNettoPozycji"].ToString());
-                        string dblProd = sqlReader["Producent"].ToString() == string.Empty
+                        string producer = sqlReader["Producent"].ToString() == string.Empty
                                                                     ? Configuration.DefaultManufacturer
                                                                     : sqlReader["Producent"].ToString();
-                        rpkPoz.WART_NETTO = priceResolver.ResolveValue(dblProd, rpkPoz.WART_NETTO, decimal.Parse(sqlReader["WartoscZakupuNetto"].ToString()));
+                        rpkPoz.WART_NETTO = priceResolver.ResolveValue(producer, rpkPoz.WART_NETTO, decimal.Parse(sqlReader["WartoscZakupuNetto"].ToString()));
 
                         il_Dok++;
 

@@ -52,12 +52,12 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         ID_WALUTA = sqlReader["SymbolWaluty"].ToString() == string.Empty ?"PLN":sqlReader["SymbolWaluty"].ToString()
               
                     };
-                    string dblProd = sqlReader["Producent"].ToString() == string.Empty
+                    string producer = sqlReader["Producent"].ToString() == string.Empty
                                             ? Configuration.DefaultManufacturer
                                             : sqlReader["Producent"].ToString();
 
                     decimal resolvedValue = priceResolver.ResolveValue(
-                        dblProd,
+                        producer,
                         decimal.Parse(sqlReader["CenaNetto"].ToString()),
                         decimal.Parse(sqlReader["CenaZakupuNetto"].ToString())
                     );

@@ -76,11 +76,11 @@ namespace Instalator.View.Behaviors
 
         private static void CreateDocument(DocumentViewer documentViewer, string variant, IEnumerable licenses)
         {
-            IEnumerable<InstalatorCore.Components.DatabaseEntities.License> enumerable = licenses.OfType<InstalatorCore.Components.DatabaseEntities.License>();
+            IEnumerable<InstalatorCore.Components.DatabaseEntities.License> licenseEntries = licenses.OfType<InstalatorCore.Components.DatabaseEntities.License>();
 
-            if (!enumerable.Any()) { return; }
+            if (!licenseEntries.Any()) { return; }
 
-            string localPath = enumerable.FirstOrDefault(p => p.Variant.IndexOf(variant, StringComparison.OrdinalIgnoreCase) > -1)?.LocalPath ?? "";
+            string localPath = licenseEntries.FirstOrDefault(p => p.Variant.IndexOf(variant, StringComparison.OrdinalIgnoreCase) > -1)?.LocalPath ?? "";
 
             FileInfo fileInfo = new FileInfo(localPath);
             string[] extensions = { ".xps" };

@@ -77,13 +77,13 @@ namespace Instalator.View.Behaviors
 
 		private static void CreateDocument(RichTextBox richTextBox, string variant, IEnumerable licenses)
 		{
-			var list = licenses.OfType<License>();
+			var licenseEntries = licenses.OfType<License>();
 
-			if (!list.Any())
+			if (!licenseEntries.Any())
 				return;
 
 			var documentPath =
-				list.FirstOrDefault(p => p.Variant.IndexOf(variant, StringComparison.OrdinalIgnoreCase) > -1)
+				licenseEntries.FirstOrDefault(p => p.Variant.IndexOf(variant, StringComparison.OrdinalIgnoreCase) > -1)
 					?.LocalPath ?? "";
 			var fi = new FileInfo(documentPath);
 

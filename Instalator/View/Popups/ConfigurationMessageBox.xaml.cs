@@ -17,7 +17,6 @@ using System.Windows.Media;
 using System.IO;
 using InstalatorCore.Configuration;
 using Microsoft.Win32;
-using ThreadingTimer = System.Threading.Timer;
 using System.Windows.Threading;
 
 namespace Instalator.View.Popups

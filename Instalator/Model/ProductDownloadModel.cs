@@ -43,7 +43,7 @@ namespace Instalator.Model
             /// <summary>
             /// Długość
             /// </summary>
-            public long Lenght { get; set; }
+            public long Length { get; set; }
             /// <summary>
             /// Hash
             /// </summary>
@@ -160,7 +160,7 @@ namespace Instalator.Model
                 {
                     UrlPath = p.ComponentVersion.Installation.UrlPath,
                     LocalPath = p.ComponentVersion.Installation.LocalPath,
-                    Lenght = p.ComponentVersion.Installation.LocalSize,
+                    Length = p.ComponentVersion.Installation.LocalSize,
                     Version = p.ComponentVersion.Installation.FileVersion,
                     Hash = p.ComponentVersion.Installation.Hash,
                     Component = p
@@ -197,7 +197,7 @@ namespace Instalator.Model
 
             //Oblicz jaki jest wstępny progress
             CalculateTotalProgress();
-            DownloadRemainig();
+            DownloadRemaining();
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace Instalator.Model
         /// <summary>
         /// Inicjuj pobieranie
         /// </summary>
-        private void DownloadRemainig()
+        private void DownloadRemaining()
         {
             CheckDownloaded();
             DownloadItem();
@@ -324,7 +324,7 @@ namespace Instalator.Model
             {
                 DownloadVerification?.Invoke(this, new DownloadVerificationEventArgs { Running = true });
 
-                var result = FileHelper.CheckFileCondition(item.LocalPath, item.Lenght, item.Version, item.Hash);
+                var result = FileHelper.CheckFileCondition(item.LocalPath, item.Length, item.Version, item.Hash);
 
                 DownloadVerification?.Invoke(this, new DownloadVerificationEventArgs { Running = false });
 
@@ -466,7 +466,7 @@ namespace Instalator.Model
                 }
 
                 // Raises AllItemsDownloaded once nothing remains.
-                DownloadRemainig();
+                DownloadRemaining();
             }
             //Jeżeli pobieranie jest anulowane
             else if (_remainingItems.Count == 0 && _failed.Count > 0)

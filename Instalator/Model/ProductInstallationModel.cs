@@ -36,7 +36,7 @@ namespace Instalator.Model
         private int _totalProgress;
         public bool SqlServerInstalled { get; private set; }
 
-        public event EventHandler<InstallationCompletedEventArgs> InstlallationCompleted;
+        public event EventHandler<InstallationCompletedEventArgs> InstallationCompleted;
 
         public event EventHandler<InstallationFailedEventArgs> InstallationFailed;
 
@@ -520,7 +520,7 @@ namespace Instalator.Model
 
         private void OnInstalationCompleted(int status)
         {
-            InstlallationCompleted?.Invoke(this, new InstallationCompletedEventArgs(status));
+            InstallationCompleted?.Invoke(this, new InstallationCompletedEventArgs(status));
         }
 
         private void OnInstallationFailed(List<ComponentVersionExtended> failedInstallations)

@@ -17,12 +17,12 @@ namespace Instalator.SilentMode
         public InstallItems()
         {
             _productInstallationModel = new ProductInstallationModel();
-            _productInstallationModel.InstlallationCompleted += _productInstallationModel_InstlallationCompleted;
+            _productInstallationModel.InstallationCompleted += _productInstallationModel_InstallationCompleted;
             _productInstallationModel.InstallationFailed += (s, e) => Environment.Exit((int)ExitCode.InstallationFailed);
             _productInstallationModel.RestartRequired += (s, e) => Environment.Exit((int)ExitCode.RestartRequeried);
         }
 
-        private void _productInstallationModel_InstlallationCompleted(object sender, InstallationCompletedEventArgs e)
+        private void _productInstallationModel_InstallationCompleted(object sender, InstallationCompletedEventArgs e)
         {
             Environment.Exit(e.Status);
         }

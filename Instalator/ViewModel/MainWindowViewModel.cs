@@ -72,7 +72,7 @@ namespace Instalator.ViewModel
             Mediator.Register("OnlineStatus", (s) => OnlineStatus = (bool)s);
             Mediator.Register("TotalProgress", (s) => Progress = (int)s);
             Mediator.Register("DownloadSpeed", (s) => DownloadSpeed = (Int64)s / Math.Pow(2, 20));
-            Mediator.Register("RemainingTime", (s) => SetRemaingTime(s));
+            Mediator.Register("RemainingTime", (s) => SetRemainingTime(s));
             Mediator.Register("NoInternetAccess", (s) => NoInternetAccess = (bool)s);
             Mediator.Register("OnlyDownloadMode", (s) => OnlyDownloadMode = (bool)s);
             Mediator.Register("TlsInstallation", TlsInstallation);
@@ -104,7 +104,7 @@ namespace Instalator.ViewModel
             }
         }
 
-        void SetRemaingTime(object s)
+        void SetRemainingTime(object s)
         {
             if (s is Int64 totalSeconds)
             {

@@ -69,7 +69,7 @@ namespace Instalator.ViewModel
             _model.CurrentItemChanged += (s, e) => OnDispatcher(() => CurrentItem = e.ComponentVersion.ComponentVersion.VersionName);
             _model.ConfigurationPhase += (s, e) => OnDispatcher(() => Configuring = true);
             _model.RestartRequired += (s, e) => OnDispatcher(() => { Installing = false; ShowRestart = true; });
-            _model.InstlallationCompleted += (s, e) => OnDispatcher(() => { Installing = Configuring = false; Completed = true; });
+            _model.InstallationCompleted += (s, e) => OnDispatcher(() => { Installing = Configuring = false; Completed = true; });
             _model.InstallationFailed += (s, e) => OnDispatcher(() =>
             {
                 Installing = Configuring = false;

@@ -99,13 +99,13 @@ namespace Instalator.ViewModel
         /// <summary>
         /// Ładowanie ekranu weryfikacji
         /// </summary>
-        public bool Veryfing
+        public bool Verifying
         {
             get { return _veryfing; }
             set
             {
                 _veryfing = value;
-                OnPropertyChanged("Veryfing");
+                OnPropertyChanged("Verifying");
             }
         }
 
@@ -220,12 +220,12 @@ namespace Instalator.ViewModel
 
         private void OnNavigateLicenseAccept()
         {
-            Veryfing = true;
+            Verifying = true;
             ShowFailedOnVerify = false;
 
             AllFilesGoodAsync(SelectedComponents.ToList(), (result) =>
             {
-                Veryfing = false;
+                Verifying = false;
 
                 if (result)
                 {

@@ -194,13 +194,13 @@ namespace Instalator.ViewModel
         }
 
         private bool _showUnsupprotedTooltip;
-        public bool ShowUnsupprotedTooltip
+        public bool ShowUnsupportedTooltip
         {
             get { return _showUnsupprotedTooltip; }
             set
             {
                 _showUnsupprotedTooltip = value;
-                OnPropertyChanged(nameof(ShowUnsupprotedTooltip));
+                OnPropertyChanged(nameof(ShowUnsupportedTooltip));
             }
         }
 
@@ -391,7 +391,7 @@ namespace Instalator.ViewModel
                 {
                     UnsupportedSqlInstances.Add(s);
                 }
-                ShowUnsupprotedTooltip = UnsupportedSqlInstances.Count > 0;
+                ShowUnsupportedTooltip = UnsupportedSqlInstances.Count > 0;
             }
 
             UnsupportedPrograms.Clear();

@@ -162,8 +162,8 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
         private DateTime DataExOd()
         {
-            string ConnectorVersion = Configuration.ConnectorVersion.ToString() + " " + Configuration.DefaultManufacturer.ToString();
-            string sql = string.Format("select TOP 1 Data_Od from JALLELIX_ASK_Header where Producent like 'Format_3_3_ASK_2_DW_FenvoVel%' and Producent like '%{0}%' order by RecordCreateDate desc ", ConnectorVersion.Replace("'", "''"));
+            string askProducerCode = Configuration.ConnectorVersion.ToString() + " " + Configuration.DefaultManufacturer.ToString();
+            string sql = string.Format("select TOP 1 Data_Od from JALLELIX_ASK_Header where Producent like 'Format_3_3_ASK_2_DW_FenvoVel%' and Producent like '%{0}%' order by RecordCreateDate desc ", askProducerCode.Replace("'", "''"));
             DateTime ret = DateTime.Parse("2010-01-01T00:00:01-0:01");
             try {
                ret = DateTime.Parse(SqlHelper.Instance.GetScalar(sql).ToString());
@@ -175,8 +175,8 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
         private DateTime DataExDo()
         {
-            string ConnectorVersion = Configuration.ConnectorVersion.ToString() + " " + Configuration.DefaultManufacturer.ToString(); 
-            string sql = string.Format("select TOP 1 Data_Do from JALLELIX_ASK_Header where Producent like 'Format_3_3_ASK_2_DW_FenvoVel%' and Producent like '%{0}%' order by RecordCreateDate desc ", ConnectorVersion.Replace("'", "''"));
+            string askProducerCode = Configuration.ConnectorVersion.ToString() + " " + Configuration.DefaultManufacturer.ToString(); 
+            string sql = string.Format("select TOP 1 Data_Do from JALLELIX_ASK_Header where Producent like 'Format_3_3_ASK_2_DW_FenvoVel%' and Producent like '%{0}%' order by RecordCreateDate desc ", askProducerCode.Replace("'", "''"));
             DateTime ret =  DateTime.Parse("2010-01-01T00:00:01-0:01");
             try {
                ret=DateTime.Parse(SqlHelper.Instance.GetScalar(sql).ToString());

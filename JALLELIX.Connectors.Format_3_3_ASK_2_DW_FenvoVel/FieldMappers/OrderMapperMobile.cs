@@ -26,8 +26,8 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
             order_inner.NaglowekMobile.WorthNet = 0;
             order_inner.NaglowekMobile.WorthGross = 0;
             order_inner.NaglowekMobile.Remarks = order.Header.UWAGI;
-            long _parse = EmployeeIdHelper.ParseEmployeeId(order.Header.ID_PRAC);
-            order_inner.NaglowekMobile.UserId = _parse.ToString(CultureInfo.InvariantCulture);
+            long employeeId = EmployeeIdHelper.ParseEmployeeId(order.Header.ID_PRAC);
+            order_inner.NaglowekMobile.UserId = employeeId.ToString(CultureInfo.InvariantCulture);
             order_inner.NaglowekMobile.CustomerId = Int64.Parse(order.Header.ID_KLT, CultureInfo.InvariantCulture);
 
             int _ordinal = 0;

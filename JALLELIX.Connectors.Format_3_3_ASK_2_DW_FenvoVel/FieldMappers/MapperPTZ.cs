@@ -32,14 +32,14 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
 
                 JallelixLogger.Trace("PTZ - has rows: " + reader.HasRows);
 
-                string nrZamowienia = string.Empty;
+                string oldIdZamowienia = string.Empty;
                 var dok = new PTZ();
 
                 while (reader.Read())
                 {
                     var idZamowienia = reader["IdZamowienia"].ToString();
 
-                    if (nrZamowienia != idZamowienia)
+                    if (oldIdZamowienia != idZamowienia)
                     {
                         //Zmieniło się id dokumentu
                         dok = new PTZ();
@@ -57,7 +57,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                         newPtz.Add(dok);
                     }
                     
-                    nrZamowienia = idZamowienia;
+                    oldIdZamowienia = idZamowienia;
 
                     //Uzupełnij pozycje
                     var pozycja = new PTZ_POZ();

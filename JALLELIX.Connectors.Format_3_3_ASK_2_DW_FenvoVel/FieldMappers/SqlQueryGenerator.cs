@@ -121,15 +121,15 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
             if (_exportedData.ContainsKey("ASO"))
             {
                 // id artykułów z plików ASO
-                foreach (object RPSFile in _exportedData["ASO"])
+                foreach (object asoFile in _exportedData["ASO"])
                 {
-                    idstring = idstring + "," + (((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.ASO)RPSFile).ID_ASO);
+                    idstring = idstring + "," + (((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.ASO)asoFile).ID_ASO);
                 }
             }
 
-            XmlQueryReader Xml = new XmlQueryReader(Configuration.ConnectorVersion);
+            XmlQueryReader queryReader = new XmlQueryReader(Configuration.ConnectorVersion);
 
-            string result = Xml.GetSqlStmt("ASL");
+            string result = queryReader.GetSqlStmt("ASL");
 
             //Where cond
             return String.Format(result, string.Format(whereModificationString, idstring, EscapeSqlLiteral(Configuration.JM_PROD_NAME)));

@@ -15,7 +15,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
     {
         private string _fileKind;
         private ExportSettingsType _exportSettings;
-        private System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<object>> _exportedData;
+        private Dictionary<string, List<object>> _exportedData;
 
         /// <summary>
         /// Inicjuje instancję klasy <see cref="SqlQueryGenerator"/>, dodatkowo przekazuje rodzaj pliku, dla którego ma być wygenerowane zapytanie.
@@ -123,7 +123,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                 // id artykułów z plików ASO
                 foreach (object asoFile in _exportedData["ASO"])
                 {
-                    idstring = idstring + "," + (((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.ASO)asoFile).ID_ASO);
+                    idstring = idstring + "," + (((ASO)asoFile).ID_ASO);
                 }
             }
 
@@ -179,10 +179,10 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                 
                 string idst=string.Empty;
 
-                 idst =    (((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.RPS)RPSFile).Header.ID_KLT);
+                 idst =    (((RPS)RPSFile).Header.ID_KLT);
 
                 // id klienta z pliku rps
-                idstring = idstring + "," + (((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.RPS)RPSFile).Header.ID_KLT);
+                idstring = idstring + "," + (((RPS)RPSFile).Header.ID_KLT);
                 
                 //id platnika klienta
                 idstring = idstring + "," + IdPlatnika(idst).ToString();
@@ -191,7 +191,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
             foreach (object RPKFile in _exportedData["RPK"])
             {
            
-                foreach (JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.RPK_POZ RPKItem in ((JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FileStruct.RPK)RPKFile).Items)
+                foreach (RPK_POZ RPKItem in ((RPK)RPKFile).Items)
                 {
 
                     string idst = string.Empty;

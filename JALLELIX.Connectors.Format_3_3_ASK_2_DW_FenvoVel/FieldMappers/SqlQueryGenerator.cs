@@ -177,15 +177,13 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
             {
 
                 
-                string idst=string.Empty;
-
-                 idst =    (((RPS)RPSFile).Header.ID_KLT);
+                string idKontrahenta = ((RPS)RPSFile).Header.ID_KLT;
 
                 // id klienta z pliku rps
                 idstring = idstring + "," + (((RPS)RPSFile).Header.ID_KLT);
                 
                 //id platnika klienta
-                idstring = idstring + "," + IdPlatnika(idst).ToString();
+                idstring = idstring + "," + IdPlatnika(idKontrahenta).ToString();
             }
 
             foreach (object RPKFile in _exportedData["RPK"])
@@ -194,13 +192,11 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                 foreach (RPK_POZ RPKItem in ((RPK)RPKFile).Items)
                 {
 
-                    string idst = string.Empty;
-
-                    idst = RPKItem.ID_KLT;
+                    string idKontrahenta = RPKItem.ID_KLT;
 
                     idstring = idstring + "," + RPKItem.ID_KLT;
 
-                    idstring = idstring + "," + IdPlatnika(idst).ToString();
+                    idstring = idstring + "," + IdPlatnika(idKontrahenta).ToString();
                 }
             }
 
@@ -212,12 +208,12 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
         /// Zwraca id platnika dla wskazanego kontrahenta
         /// </summary>
         /// <returns>Odczytane id platnika lub 0.</returns>
-        private decimal IdPlatnika(string idst)
+        private decimal IdPlatnika(string idKontrahenta)
         {
-            if (idst != null && !System.Text.RegularExpressions.Regex.IsMatch(idst, "^[0-9.]*$"))
-                idst = string.Empty;
+            if (idKontrahenta != null && !System.Text.RegularExpressions.Regex.IsMatch(idKontrahenta, "^[0-9.]*$"))
+                idKontrahenta = string.Empty;
 
-            String SQL = String.Format("select ID_PLATNIKA,',' from KONTRAHENT where ID_KONTRAHENTA in (0{0})", idst);
+            String SQL = String.Format("select ID_PLATNIKA,',' from KONTRAHENT where ID_KONTRAHENTA in (0{0})", idKontrahenta);
 
             decimal ID_PLATNIKA;
 

@@ -38,10 +38,10 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                     {
                         if (Int32.Parse(reader["PlatnikVat"].ToString()) == 1)
                         {
-                            FileStruct.KLT base_klt;
+                            FileStruct.KLT klt;
                             foreach (var storeSymbol in storeSymbols)
                             {
-                                base_klt = new FileStruct.KLT
+                                klt = new FileStruct.KLT
                                 {
                                     ID_MAG = storeSymbol,
                                     ID_KLT = (reader["IdKontrahenta"].ToString() == String.Empty) ? "1" : reader["IdKontrahenta"].ToString(),
@@ -56,11 +56,11 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                                     NIP = (reader["NIP"].ToString().Replace("-", "") == String.Empty) ? "0000000000" : reader["NIP"].ToString(),
                                     ST_MOB = Int32.Parse(reader["Zablokowany"].ToString())
                                 };
-                                if (!_dataList.OfType<FileStruct.KLT>().Any(k => k.ID_MAG == base_klt.ID_MAG && k.ID_KLT == base_klt.ID_KLT))
+                                if (!_dataList.OfType<FileStruct.KLT>().Any(k => k.ID_MAG == klt.ID_MAG && k.ID_KLT == klt.ID_KLT))
                                 {
-                                    if (base_klt.ID_KLT != "1" && base_klt.NAZWA != "Sprzedaż detaliczna")
+                                    if (klt.ID_KLT != "1" && klt.NAZWA != "Sprzedaż detaliczna")
                                     {
-                                        _dataList.Add(base_klt);
+                                        _dataList.Add(klt);
                                     }
                                 }
                             }
@@ -68,7 +68,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                     }
                     foreach (var storeSymbol in storeSymbols)
                     {
-                        FileStruct.KLT klt_X = new FileStruct.KLT
+                        FileStruct.KLT retailKlt = new FileStruct.KLT
                         {
                             ID_MAG = storeSymbol,
                             ID_KLT = "1",
@@ -83,7 +83,7 @@ namespace JALLELIX.Connectors.Format_3_3_ASK_2_DW_FenvoVel.FieldMappers
                             NIP = "0000000000",
                             ST_MOB = 1
                         };
-                        _dataList.Add(klt_X);
+                        _dataList.Add(retailKlt);
                     }
                 }
                 JallelixLogger.Trace("KLT - rows number: " + _dataList.Count.ToString());
